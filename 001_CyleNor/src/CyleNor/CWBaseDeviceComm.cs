@@ -1,0 +1,17 @@
+using System.Security.Permissions;
+using Jigfdt.Fdt100;
+using Mi.FdtInterop;
+using CWBaseDefinitions;
+
+namespace CyleNor
+{
+	public abstract class CWBaseDeviceComm : CWBaseCommFDTCommEvents
+	{
+		/// <summary>
+		/// The async flag is passed on unchanged to the base class.
+		/// </summary>
+		public CWBaseDeviceComm(bool bAsyncMode) : base(bAsyncMode) 
+		{
+		}
+	}
+}
