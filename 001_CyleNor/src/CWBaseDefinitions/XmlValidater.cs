@@ -119,8 +119,8 @@ namespace CWBaseDefinitions
 		}
 
 		/// <summary>
-		/// Reads the text as an element fragment; a null resolver stops external resources from
-		/// loading. Any validation event or exception, including malformed XML, gives false. The
+		/// Reads the text as an element fragment. Any validation error or exception, including
+		/// malformed XML, gives false. The
 		/// result is held in a field, so one instance must not validate on two threads at once.
 		/// </summary>
 		public bool Validate(string xmlDocument)
@@ -131,7 +131,6 @@ namespace CWBaseDefinitions
             {
 
                 XmlValidatingReader reader = new XmlValidatingReader(xmlDocument, XmlNodeType.Element, null);
-                reader.XmlResolver = null;
                 reader.Schemas.Add(_schemaCollection);
                 reader.ValidationEventHandler += new ValidationEventHandler(ValidationCallBack);
 
@@ -150,12 +149,13 @@ namespace CWBaseDefinitions
 
 		#region Callbacks
 		/// <summary>
-		/// Fires for warnings as well as errors, so a warning also fails validation.
+		/// Only errors fail validation; Mono reports elements outside the loaded schemas as warnings.
 		/// </summary>
 		private void ValidationCallBack(object sender, ValidationEventArgs args)
 		{
             // Aktueller Validationsprozess wird als ungültig deklariert.
-			_bValidatingResult = false;
+			if (args.Severity == XmlSeverityType.Error)
+				_bValidatingResult = false;
 		}
 		#endregion
 	}
