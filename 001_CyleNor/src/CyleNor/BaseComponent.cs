@@ -1,11 +1,6 @@
 using System;
 using ZenbeFen.JobManager;
-using CWBaseInterfacesLib;
-using Tracing;
-using CWBase.Environment;
 using Microsoft.Win32;
-using CWBase.Services.Environment;
-using CWBase.Services;
 using LicenseProviderInterop;
 using CWLicenseServer;
 

@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
 using System.Resources;
-using ResourceAccessMgm;
 using System.Xml;
 using CWBaseDefinitions;
-using CWBaseInterfacesLib; 
 
 namespace CyleNor
 {

@@ -1,8 +1,6 @@
 using Jigfdt.Fdt100;
-using Mi.FdtInterop;
 using CWBaseDefinitions;
 using System.Windows.Forms;
-using cwlicense.server;
 
 namespace CyleNor
 {

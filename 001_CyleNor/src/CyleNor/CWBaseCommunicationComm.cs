@@ -1,5 +1,4 @@
 using Jigfdt.Fdt100;
-using Mi.FdtInterop;
 using CWBaseDefinitions;
 
 namespace CyleNor

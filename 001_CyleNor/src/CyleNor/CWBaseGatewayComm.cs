@@ -1,6 +1,5 @@
 using System.Security.Permissions;
 using Jigfdt.Fdt100;
-using Mi.FdtInterop;
 using CWBaseDefinitions;
 
 namespace CyleNor

@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using Jigfdt.Fdt100;
-using Mi.FdtInterop;
 using CWBaseDefinitions;
 
 namespace CyleNor

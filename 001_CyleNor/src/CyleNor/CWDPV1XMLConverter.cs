@@ -1,6 +1,5 @@
 using System;
 using Jigfdt.Fdt100;
-using Mi.FdtInterop;
 using CWBaseDefinitions;
 using System.Xml;
 

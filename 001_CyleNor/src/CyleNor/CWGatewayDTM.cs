@@ -1,6 +1,5 @@
 using System;
 using Jigfdt.Fdt100;
-using ZenbeFen.TraceManager;
 using ZenbeFen.JobManager;
 
 namespace CyleNor

@@ -1,5 +1,4 @@
 using Jigfdt.Fdt100;
-using ZenbeFen.TraceManager;
 using ZenbeFen.JobManager;
 
 namespace CyleNor

@@ -1,5 +1,4 @@
 using System;
-using ZenbeFen.TraceManager;
 
 namespace CyleNor
 {

@@ -1,4 +1,3 @@
-using CWBaseInterfaces;
 
 namespace CyleNor
 {

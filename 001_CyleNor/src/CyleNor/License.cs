@@ -1,9 +1,7 @@
 using System;
 using System.Windows.Forms;
 using CWLicenseServer;
-using LicenseProvider;
 using LicenseProviderInterop;
-using CWJobInterfaces;
 
 
 namespace CyleNor

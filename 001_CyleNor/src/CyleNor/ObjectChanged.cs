@@ -1,4 +1,3 @@
-using CWObjects;
 using CyleNor;
 
 namespace CyleNor

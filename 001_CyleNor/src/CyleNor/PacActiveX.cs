@@ -6,7 +6,6 @@ using System.Threading;
 using Jigfdt.Fdt100;
 using ZenbeFen.JobManager;
 using ZenbeFen.JobManager.PacJob;
-using ZenbeFen.TraceManager;
 using CWBASEINTERFACESLib;
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Jigfdt.Fdt100;
-using ZenbeFen.Core;
 using ZenbeFen.JobManager;
 using ZenbeFen.JobManager.FDTJob;
 

@@ -1,5 +1,4 @@
 using System;
-using CWBaseInterfacesLib;
 using System.Collections;
 using System.Resources;
 using CWBaseDefinitions;

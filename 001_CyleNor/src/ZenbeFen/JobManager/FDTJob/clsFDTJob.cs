@@ -1,8 +1,6 @@
 using ZenbeFen.JobManager;
 using ZenbeFen.JobManager.FDTJob;
 using File = System.IO;
-using FDTEventArgument_TLB;
-using Tracing;
 
 namespace ZenbeFen.JobManager.FDTJob
 {
