@@ -91,6 +91,11 @@ namespace Jigfdt.Fdt100
 		bool SaveRequest(string systemTag);
 	}
 
+	public interface IFdtDialog
+	{
+		string UserDialog(string invokeId, string userDialog);
+	}
+
 	public interface IFdtTopology
 	{
 		string CreateChild(string deviceType, string channelPath);

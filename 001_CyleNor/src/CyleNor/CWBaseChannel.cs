@@ -5,7 +5,7 @@ using Microsoft.Win32;
 
 using Jigfdt.Fdt100;
 
-using CyleNor.CWBaseDefinitions;
+using CWBaseDefinitions;
 
 namespace CyleNor
 {
@@ -253,9 +253,9 @@ namespace CyleNor
           (DTMModule.CurrentState == FDT_STATE.ONLINE) ||
           (DTMModule.CurrentState == FDT_STATE.GOINGOFFLINE))
       {
-        // A user level of NONE means nobody is logged in. The change is then rejected and returns
+        // An observer may not change anything. The change is then rejected and returns
         // false without raising OnErrorMessage.
-        if (DTMModule.UserInfo.UserLevel != USER_LEVEL.NONE)
+        if (DTMModule.UserInfo.UserLevel != USERLEVEL.USER_LEVEL_OBSERVER)
         {
           try
           {

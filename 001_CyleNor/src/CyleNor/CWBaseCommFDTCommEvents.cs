@@ -468,7 +468,7 @@ namespace CyleNor
                 }
                 try
                 {
-                    Result = _FdtCommunication.ConnectRequest(DTMModule,
+                    Result = _FdtCommunication.ConnectRequest((IFdtCommunicationEvents)DTMModule,
                         InvokeId, XMLConverter.ProtocolId(), FieldbusFrame);
                 }
                 catch (Exception e)
@@ -523,7 +523,7 @@ namespace CyleNor
                     }
                     try
                     {
-                        Result = _FdtCommunication.ConnectRequest(DTMModule,
+                        Result = _FdtCommunication.ConnectRequest((IFdtCommunicationEvents)DTMModule,
                             TInfo.InvokeID.ToLower(), XMLConverter.ProtocolId(), TInfo.FieldbusFrameRequest);
                     }
                     catch (Exception e)
@@ -548,7 +548,7 @@ namespace CyleNor
                     }
                     try
                     {
-                        Result = _FdtCommunication.ConnectRequest(DTMModule,
+                        Result = _FdtCommunication.ConnectRequest((IFdtCommunicationEvents)DTMModule,
                             TInfo.InvokeID.ToLower(), XMLConverter.ProtocolId(), TInfo.FieldbusFrameRequest);
                     }
                     catch (Exception e)

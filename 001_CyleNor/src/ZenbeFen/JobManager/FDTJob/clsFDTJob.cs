@@ -85,7 +85,7 @@ namespace ZenbeFen.JobManager.FDTJob
     /// colon.
     /// </summary>
     internal
-    clsFDTJob(clsAsyncJob.enumPriority ePriority, int iJobTypeID, string strJobTypeDescription, clsAsyncJob.delAsyncJobExecute delExecutor, enumJob eJob)
+    clsFDTJob(clsAsyncJob.enumPriority ePriority, int iJobTypeID, string strJobTypeDescription, delAsyncJobExecute delExecutor, enumJob eJob)
       : base(ePriority, iJobTypeID, eJob.ToString() + ":" + strJobTypeDescription, delExecutor)
     {
       m_eJob = eJob;
@@ -98,7 +98,7 @@ namespace ZenbeFen.JobManager.FDTJob
     /// Same as the constructor above, but without a priority, so the base job decides it.
     /// </summary>
     internal
-    clsFDTJob(int iJobTypeID, string strJobTypeDescription, clsAsyncJob.delAsyncJobExecute delExecutor, enumJob eJob)
+    clsFDTJob(int iJobTypeID, string strJobTypeDescription, delAsyncJobExecute delExecutor, enumJob eJob)
       : base(iJobTypeID, eJob.ToString() + ":" + strJobTypeDescription, delExecutor)
     {
       m_eJob = eJob;
@@ -136,7 +136,7 @@ namespace ZenbeFen.JobManager.FDTJob
     /// Job type ID 4 is also used by the disconnect reply, so only JobIdentifier separates the two.
     /// </summary>
     internal
-    clsFDTJobOnConnectResponse(string strJobTypeDescription, clsAsyncJob.delAsyncJobExecute delExecutor, string strInvokeId, string strResponse)
+    clsFDTJobOnConnectResponse(string strJobTypeDescription, delAsyncJobExecute delExecutor, string strInvokeId, string strResponse)
       : base(4, strJobTypeDescription, delExecutor, clsFDTJob.enumJob.FDTJobOnConnectResponse, strInvokeId, strResponse)
     {
     }//clsFDTJobOnConnectResponse
@@ -147,7 +147,7 @@ namespace ZenbeFen.JobManager.FDTJob
     /// Uses an empty description, so the trace text is just "FDTJobOnConnectResponse:".
     /// </summary>
     internal
-    clsFDTJobOnConnectResponse(clsAsyncJob.delAsyncJobExecute delExecutor, string strInvokeId, string strResponse)
+    clsFDTJobOnConnectResponse(delAsyncJobExecute delExecutor, string strInvokeId, string strResponse)
       : this("", delExecutor, strInvokeId, strResponse)
     {
     }//clsFDTJobOnConnectResponse
@@ -207,7 +207,7 @@ namespace ZenbeFen.JobManager.FDTJob
     /// Shares job type ID 4 with the connect reply; the enum value tells them apart.
     /// </summary>
     internal
-    clsFDTJobOnDisconnectResponse(string strJobTypeDescription, clsAsyncJob.delAsyncJobExecute delExecutor, string strInvokeId, string strResponse)
+    clsFDTJobOnDisconnectResponse(string strJobTypeDescription, delAsyncJobExecute delExecutor, string strInvokeId, string strResponse)
       : base(4, strJobTypeDescription, delExecutor, clsFDTJob.enumJob.FDTJobOnDisconnectResponse, strInvokeId, strResponse)
     {
     }//clsFDTJobOnDisconnectResponse
@@ -215,7 +215,7 @@ namespace ZenbeFen.JobManager.FDTJob
 
 
     internal
-    clsFDTJobOnDisconnectResponse(clsAsyncJob.delAsyncJobExecute delExecutor, string strInvokeId, string strResponse)
+    clsFDTJobOnDisconnectResponse(delAsyncJobExecute delExecutor, string strInvokeId, string strResponse)
       : this("", delExecutor, strInvokeId, strResponse)
     {
     }//clsFDTJobOnDisconnectResponse
@@ -268,14 +268,14 @@ namespace ZenbeFen.JobManager.FDTJob
   {
 
     internal
-    clsFDTJobOnPreparedToReleaseCommunication(string strJobTypeDescription, clsAsyncJob.delAsyncJobExecute delExecutor)
+    clsFDTJobOnPreparedToReleaseCommunication(string strJobTypeDescription, delAsyncJobExecute delExecutor)
       : base(5, strJobTypeDescription, delExecutor, clsFDTJob.enumJob.FDTJobOnPreparedToReleaseCommunication)
     {
     }//clsFDTJobOnPreparedToReleaseCommunication
 
 
     internal
-    clsFDTJobOnPreparedToReleaseCommunication(clsAsyncJob.delAsyncJobExecute delExecutor)
+    clsFDTJobOnPreparedToReleaseCommunication(delAsyncJobExecute delExecutor)
       : this("", delExecutor)
     {
     }//clsFDTJobOnPreparedToReleaseCommunication
@@ -353,13 +353,13 @@ namespace ZenbeFen.JobManager.FDTJob
   {
 
     internal
-    clsFDTJobPrepareToReleaseCommunication(string strJobTypeDescription, clsAsyncJob.delAsyncJobExecute delExecutor)
+    clsFDTJobPrepareToReleaseCommunication(string strJobTypeDescription, delAsyncJobExecute delExecutor)
       : base(5, strJobTypeDescription, delExecutor, clsFDTJob.enumJob.FDTJobTriggerShutDown)
     {
     }//clsFDTJobPrepareToReleaseCommunication
 
     internal
-    clsFDTJobPrepareToReleaseCommunication(clsAsyncJob.delAsyncJobExecute delExecutor)
+    clsFDTJobPrepareToReleaseCommunication(delAsyncJobExecute delExecutor)
       : this("", delExecutor)
     {
     }//clsFDTJobPrepareToReleaseCommunication
