@@ -335,7 +335,7 @@ namespace MineLinDTM
                 _uLicenseManagerBasic = new License();
                 // Configuration is exported in serialized form, and the base class does not
                 // connect or disconnect on its own.
-                Configuration.ExportMode = EXPORT.SERIALIZED;
+                Configuration.ExportMode = EXPORT.ALL;
                 AutoConnectDisconnect = false;
             }
             catch (Exception)

@@ -34,8 +34,8 @@ namespace DorbeDor
             base.InitializeDataSet(DtmDeviceName);
 
             //通信ログ
-            AddObject((uint)CWBaseDefinitions.DATASET.Parameter, new CWGenericDataType(_cstrVarCommunicationLog, "", "",
-                CWBaseDefinitions.PERSISTENT.Yes)
+            AddObject((int)enumStdComDTMVariable.CommunicationLog, new CWGenericDataType(_cstrVarCommunicationLog, "", "",
+                CWBaseDefinitions.PERSISTENT.VALUE)
                 , null);    // changed flag
         }
     }

@@ -670,7 +670,8 @@ namespace CWBaseDefinitions
         HIGH = 1,
         NORMAL = 2,
         LOW = 3,
-        LOWEST = 4
+        LOWEST = 4,
+        COUNT = 5
     }
 
     public enum TRANSACTION_TYPE

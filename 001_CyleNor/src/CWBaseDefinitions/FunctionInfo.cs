@@ -198,10 +198,8 @@ namespace CWBaseDefinitions
 						}
 
 						//set resizable function
-						if ((_iFeature & FEATURE.RESIZEABLE) > 0)
+						if ((_iFeature & FEATURE.NOT_RESIZABLE) > 0)
 						{
-							// RESIZEABLE set writes "0" and clear writes "1"; the flag and the
-							// emitted value are opposite as the code stands.
 							if (_bStandardFunction)
 								xml += "resizableStandardFunction=\"0\" ";
 							else
@@ -549,12 +547,12 @@ namespace CWBaseDefinitions
 						||
 					(o.IsStandardFunction && bAsGUIFunction))
 				{
-					// VISIBLE makes the function available whatever the communication mode.
+					// HIDDEN makes the function available whatever the communication mode.
 					if(((o.Status & STATUS.ENABLED_ONLINE) > 0 &&  _bHasCommunication
 							||
 						(o.Status & STATUS.ENABLED_OFFLINE) > 0 && !_bHasCommunication)
 						||
-					   ((o.Status & STATUS.VISIBLE) > 0))
+					   ((o.Status & STATUS.HIDDEN) > 0))
 					{
 						guiprogid = o.GuiProgId;
 						bAvailable = true;
@@ -710,7 +708,7 @@ namespace CWBaseDefinitions
 
 			xml = "<Status ";
 
-			if((iStatus & STATUS.ENABLED_STARTUP) > 0)
+			if((iStatus & STATUS.CHECKED) > 0)
 				xml += "checked=\"1\" ";
 			else
 				xml += "checked=\"0\" ";
@@ -726,9 +724,7 @@ namespace CWBaseDefinitions
 
 			xml += "toggle=\"0\" ";
 			
-			// The VISIBLE flag sets hidden="1"; the name and the attribute are opposite as the
-			// code stands.
-			if((iStatus & STATUS.VISIBLE) > 0)
+			if((iStatus & STATUS.HIDDEN) > 0)
 				xml += "hidden=\"1\" ";
 			else
 				xml += "hidden=\"0\" ";

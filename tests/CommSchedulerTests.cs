@@ -1,0 +1,106 @@
+using System.Collections.Generic;
+using System.Reflection;
+using CWBaseDefinitions;
+using CyleNor;
+using Xunit;
+
+/// <summary>
+/// The block scheduler of the comm layer, through a device DTM and its comm module joined as a
+/// library caller joins them. Blocks are queued through the public TransactionRequest while the
+/// DTM is GOINGONLINE (they wait there as they do during a connect); the private scheduler is
+/// then asked for the next block as PerformNextJob asks it.
+/// </summary>
+public class CommSchedulerTests
+{
+	private class SchedulerComm : CWBaseDeviceComm
+	{
+		public SchedulerComm() : base(false)
+		{
+		}
+
+		protected override bool GetValidationTransactions(ref TransactionQueue TValidation, ref ITransactionCallback TCallback)
+		{
+			return false;
+		}
+
+		protected override void GetUploadTransactions(ref TransactionQueue TUpload, ref ITransactionCallback TCallback)
+		{
+		}
+
+		protected override void GetDownloadTransactions(ref TransactionQueue TDownload, ref ITransactionCallback TCallback)
+		{
+		}
+	}
+
+	private class SchedulerDtm : CWDeviceDTM
+	{
+		public SchedulerDtm(CWBaseComm comm)
+		{
+			InitializeComponents(comm, null);
+		}
+
+		protected override void HandleIDtmInformation_GetInformation(ref InformationInfo DtmInfo)
+		{
+		}
+
+		protected override bool CalculateParameters(ref CyleNor.ParameterInfo ParameterInfo)
+		{
+			return true;
+		}
+	}
+
+	private readonly SchedulerComm _Comm = new SchedulerComm();
+
+	public CommSchedulerTests()
+	{
+		SchedulerDtm dtm = new SchedulerDtm(_Comm);
+		typeof(CWBaseDTM).GetMethod("SetState", BindingFlags.NonPublic | BindingFlags.Instance)
+			.Invoke(dtm, new object[] { FDT_STATE.GOINGONLINE });
+	}
+
+	private void QueueBlock(string strId, TRANSACTION_PRIORITY priority)
+	{
+		Assert.True(_Comm.TransactionRequest(new TransactionQueue(new BaseTransactionInfo()), _Comm,
+			priority, TRANSACTION_TYPE.STANDARD, strId, null));
+	}
+
+	private List<string> ServeAll()
+	{
+		MethodInfo next = typeof(CWBaseCommFDTCommEvents).GetMethod("GetNextTransactionBlock",
+			BindingFlags.NonPublic | BindingFlags.Instance);
+		List<string> served = new List<string>();
+		TransactionBlock tBlock;
+		while ((tBlock = (TransactionBlock)next.Invoke(_Comm, new object[] { 0 })) != null)
+		{
+			served.Add(tBlock.InvokeId);
+		}
+		return served;
+	}
+
+	[Fact]
+	public void HigherPrioritiesGoFirstButLowerOnesGetTheirTurn()
+	{
+		for (int i = 1; i <= 5; i++)
+		{
+			QueueBlock("H" + i, TRANSACTION_PRIORITY.HIGHEST);
+		}
+		QueueBlock("N1", TRANSACTION_PRIORITY.NORMAL);
+		QueueBlock("L1", TRANSACTION_PRIORITY.LOWEST);
+
+		// The default limit lets a priority serve 3 blocks in a row before a lower one has a turn.
+		Assert.Equal(new[] { "H1", "H2", "H3", "N1", "H4", "H5", "L1" }, ServeAll());
+	}
+
+	[Fact]
+	public void CancelledBlocksAreSkipped()
+	{
+		QueueBlock("A", TRANSACTION_PRIORITY.NORMAL);
+		QueueBlock("B", TRANSACTION_PRIORITY.NORMAL);
+		QueueBlock("C", TRANSACTION_PRIORITY.LOW);
+
+		// The id of a cancelled block stays in its priority queue.
+		Assert.True(_Comm.TransactionBlockCancel("A"));
+
+		Assert.Equal(new[] { "B", "C" }, ServeAll());
+	}
+}
