@@ -6,7 +6,6 @@ using DorbeDor;
 using MineLinDTM.LiveList;
 using Common;
 using System.Reflection.Emit;
-using XPCustomSDK1Manager;
 
 namespace MineLinDTM
 {
@@ -102,7 +101,7 @@ namespace MineLinDTM
 				// handle the common Jobs like Connect/Disconnect, Scan
 				lock (_CurrentJob)
 				{
-					_CurrentJob.JobState = enumJobState.ExecutingJob;
+					_CurrentJob.JobState = enumJobState.Running;
 
 					//##################################
 					//#	check if this is a stddriver job
@@ -133,7 +132,7 @@ namespace MineLinDTM
 									_CurrentJob.ErrorCode = tmpErrorCode;
 
 									//after successfull evaluation of the response, send JobResult
-									_CurrentJob.JobState = enumJobState.JobExecutionFinished;
+									_CurrentJob.JobState = enumJobState.FinishedSuccess;
 									break;
 								}
                                 //##################################
@@ -160,18 +159,18 @@ namespace MineLinDTM
                                                 _CurrentJob.ErrorCode = tmpErrorCode;
 
                                                 //after successfull evaluation of the response, send JobResult
-                                                _CurrentJob.JobState = enumJobState.JobExecutionFinished;
+                                                _CurrentJob.JobState = enumJobState.FinishedSuccess;
                                             }
                                             else
                                             {
                                                 //job is not supported
-                                                _CurrentJob.JobState = enumJobState.JobNotSupported;
+                                                _CurrentJob.JobState = enumJobState.FinishedError;
                                             }
                                         }
                                         else
                                         {
                                             //job is not supported
-                                            _CurrentJob.JobState = enumJobState.JobNotSupported;
+                                            _CurrentJob.JobState = enumJobState.FinishedError;
                                         }
                                         break;
                                     }
@@ -199,7 +198,7 @@ namespace MineLinDTM
                                         _CurrentJob.ErrorCode = tmpErrorCode;
 
                                         //after successfull evaluation of the response, send JobResult
-                                        _CurrentJob.JobState = enumJobState.JobExecutionFinished;
+                                        _CurrentJob.JobState = enumJobState.FinishedSuccess;
                                     }
                                     break;
 								//##################################
@@ -223,18 +222,18 @@ namespace MineLinDTM
                                             _CurrentJob.ErrorCode = tmpErrorCode;
 
                                             //after successfull evaluation of the response, send JobResult
-                                            _CurrentJob.JobState = enumJobState.JobExecutionFinished;
+                                            _CurrentJob.JobState = enumJobState.FinishedSuccess;
                                         }
                                         else
                                         {
                                             //job is not supported
-                                            _CurrentJob.JobState = enumJobState.JobNotSupported;
+                                            _CurrentJob.JobState = enumJobState.FinishedError;
                                         }
                                     }
                                     else
                                     {
                                         //job is not supported
-                                        _CurrentJob.JobState = enumJobState.JobNotSupported;
+                                        _CurrentJob.JobState = enumJobState.FinishedError;
                                     }
                                     break;
 								//##################################
@@ -269,18 +268,18 @@ namespace MineLinDTM
                                             _CurrentJob.ErrorCode = tmpErrorCode;
 
                                             //after successfull evaluation of the response, send JobResult
-                                            _CurrentJob.JobState = enumJobState.JobExecutionFinished;
+                                            _CurrentJob.JobState = enumJobState.FinishedSuccess;
                                         }
                                         else
                                         {
                                             //job is not supported
-                                            _CurrentJob.JobState = enumJobState.JobNotSupported;
+                                            _CurrentJob.JobState = enumJobState.FinishedError;
                                         }
                                     }
                                     else
                                     {
                                         //job is not supported
-                                        _CurrentJob.JobState = enumJobState.JobNotSupported;
+                                        _CurrentJob.JobState = enumJobState.FinishedError;
                                     }
                                     break;
 								//##################################
@@ -313,18 +312,18 @@ namespace MineLinDTM
                                             _CurrentJob.ErrorCode = tmpErrorCode;
 
                                             //after successfull evaluation of the response, send JobResult
-                                            _CurrentJob.JobState = enumJobState.JobExecutionFinished;
+                                            _CurrentJob.JobState = enumJobState.FinishedSuccess;
                                         }
                                         else
                                         {
                                             //job is not supported
-                                            _CurrentJob.JobState = enumJobState.JobNotSupported;
+                                            _CurrentJob.JobState = enumJobState.FinishedError;
                                         }
                                     }
                                     else
                                     {
                                         //job is not supported
-                                        _CurrentJob.JobState = enumJobState.JobNotSupported;
+                                        _CurrentJob.JobState = enumJobState.FinishedError;
                                     }
                                     break;
 
@@ -347,7 +346,7 @@ namespace MineLinDTM
 					else if(_CurrentJob.GetType() == typeof(CStdDriverConnectJob))
 					{
 						//now do the work ....
-						_CurrentJob.JobState = enumJobState.JobExecutionFinished;
+						_CurrentJob.JobState = enumJobState.FinishedSuccess;
 					}
 						//##################################
 						//#	disconnect-job
@@ -374,7 +373,7 @@ namespace MineLinDTM
 						//remove all stored ffInitiateCommref
                         RemoveAllFFinitiateCommRef(((CStdDriverDisconnectJob)_CurrentJob).CommRef);
                         //now do the work ....
-						_CurrentJob.JobState = enumJobState.JobExecutionFinished;
+						_CurrentJob.JobState = enumJobState.FinishedSuccess;
 
 					}
 						//##################################
@@ -392,7 +391,7 @@ namespace MineLinDTM
                         
 
                         //jobstate,because everything works
-                        _CurrentJob.JobState = enumJobState.JobExecutionFinished;
+                        _CurrentJob.JobState = enumJobState.FinishedSuccess;
 					}
 					else
 					{
@@ -435,7 +434,7 @@ namespace MineLinDTM
 			bool ret = false;
             // Dataset value 13 of the segment holds the index of the chosen interface in
             // interfaceNames; if the names are null, an empty interface name is passed on.
-            int iNiInterfaceUsed = _CommModule.BOModule.GetObject(CWBaseDefinitions.DATASET.Segment, 13).Byte;
+            int iNiInterfaceUsed = _CommModule.BOModule.GetObject(CWBaseDefinitions.DATASET.OFFLINE, 13).Byte;
 			string niInterface = "";
             if (((CFFDriverBO)_CommModule.BOModule).interfaceNames != null)
             {
@@ -570,7 +569,7 @@ namespace MineLinDTM
             if (ret)
             {
                 _CommModule.DTMModule.Dialog.FdtMessageBox(_CommModule.DTMModule.Resource.GetResourceLabel(_strDianavLocScope, _strLabelScanError),
-                    CWBaseDefinitions.MSGBOXTYPE.okOnly, CWBaseDefinitions.MSGBOXBTNGROUP.iconError, CWBaseDefinitions.MSGBOXBTN.btnPriOK);
+                    CWBaseDefinitions.MSGBOXTYPE.STOP, CWBaseDefinitions.MSGBOXBTNGROUP.OK, CWBaseDefinitions.MSGBOXBTN.OK);
             }
             _CommModule.DTMModule.Events.OnProgress("Scanning ...", 100, false);
 
@@ -781,7 +780,7 @@ namespace MineLinDTM
                 if (ret == -13)
                 {
                     _CommModule.DTMModule.Dialog.FdtMessageBox(_CommModule.DTMModule.Resource.GetResourceLabel(_strDianavLocScope, _strLabelInterfaceError),
-                        CWBaseDefinitions.MSGBOXTYPE.okOnly, CWBaseDefinitions.MSGBOXBTNGROUP.iconError, CWBaseDefinitions.MSGBOXBTN.btnPriOK);
+                        CWBaseDefinitions.MSGBOXTYPE.STOP, CWBaseDefinitions.MSGBOXBTNGROUP.OK, CWBaseDefinitions.MSGBOXBTN.OK);
                 }
 
                 if (ret == 0)

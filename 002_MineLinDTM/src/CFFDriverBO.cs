@@ -111,18 +111,6 @@ namespace MineLinDTM
 
         private const string _cstrXmlCloseFDTElement = "FDT";
         
-        private const string _cstrDtmDeviceTag = "x:FDT/x:DtmDevice/@fdt:tag";
-
-        private const string _cstrSlaveAddress            = "x:FDT/x:DtmDevice/x:BusInformation/x:SlaveAddress";
-        private const string _cstrSlaveAddressAttr        = "x:FDT/x:DtmDevice/x:BusInformation/x:SlaveAddress/@slaveAddress";
-        
-        private const string _cstrUserDefinedBus          = "x:FDT/x:DtmDevice/x:BusInformation/x:UserDefinedBus";
-        private const string _cstrAddressAssigPath        = "x:FDT/x:DtmDevice/x:BusInformation/x:UserDefinedBus/ffmanage:ListOfH1NmaVfds/ffmanage:H1NmaVfd/ffmanage:SMIB/ffmanage:AddressAssignment";
-        private const string _cstrFFTypesPDTag            = "x:FDT/x:DtmDevice/x:BusInformation/x:UserDefinedBus/ffmanage:ListOfH1NmaVfds/ffmanage:H1NmaVfd/ffmanage:SMIB/ffmanage:AddressAssignment/fftypes:PdTag";
-        private const string _cstrFFTypesPDTagAttr        = "x:FDT/x:DtmDevice/x:BusInformation/x:UserDefinedBus/ffmanage:ListOfH1NmaVfds/ffmanage:H1NmaVfd/ffmanage:SMIB/ffmanage:AddressAssignment/fftypes:PdTag/@fdt:tag";
-        private const string _cstrThisNode                = "x:FDT/x:DtmDevice/x:BusInformation/x:UserDefinedBus/ffmanage:ListOfH1NmaVfds/ffmanage:H1NmaVfd/ffmanage:NMIB/ffmanage:DlmeBasic/ffmanage:DlmeBasicInfo/ffmanage:ThisNode";
-        private const string _cstrThisNodeAttr            = "x:FDT/x:DtmDevice/x:BusInformation/x:UserDefinedBus/ffmanage:ListOfH1NmaVfds/ffmanage:H1NmaVfd/ffmanage:NMIB/ffmanage:DlmeBasic/ffmanage:DlmeBasicInfo/ffmanage:ThisNode/@thisNode";
-
         //Labels
         private const string _cstrDianavLocScope = "CODE_RESOURCE";
         private const string _cstrLabelInterfaceError = "InterfaceError";
@@ -221,39 +209,39 @@ namespace MineLinDTM
             // The base initialization runs before any object of this class is added.
             base.InitializeDataSet(DtmDeviceName); // Default init
 
-            AddObject((int)enumVariable.DeviceName, new CWGenericDataType(_cstrVarDeviceName, "FF CommDTM (FDT1.2)", "", CWBaseDefinitions.PERSISTENT.CLIENT_MODULE_DRIVER | CWBaseDefinitions.PERSISTENT.CLIENT_MODULE_INTERFACE | CWBaseDefinitions.PERSISTENT.CLIENT_DRIVER | CWBaseDefinitions.PERSISTENT.CLIENT_INTERFACE), null);
-            AddObject((int)enumVariable.OnlineStatus, new CWGenericDataType(_cstrVarOnlineStatus, 1,"", CWBaseDefinitions.PERSISTENT.NONE), null);
-            AddObject((int)enumVariable.NiInterface, new CWGenericDataType(_cstrVarNiInterface, (byte)0, "", CWBaseDefinitions.PERSISTENT.CLIENT_MODULE_DRIVER | CWBaseDefinitions.PERSISTENT.CLIENT_MODULE_INTERFACE | CWBaseDefinitions.PERSISTENT.CLIENT_DRIVER | CWBaseDefinitions.PERSISTENT.CLIENT_INTERFACE), null);
+            AddObject((int)enumVariable.DeviceName, new CWGenericDataType(_cstrVarDeviceName, "FF CommDTM (FDT1.2)", "", CWBaseDefinitions.PERSISTENT.VALUE), null);
+            AddObject((int)enumVariable.OnlineStatus, new CWGenericDataType(_cstrVarOnlineStatus, 1,"", CWBaseDefinitions.PERSISTENT.NOTHING), null);
+            AddObject((int)enumVariable.NiInterface, new CWGenericDataType(_cstrVarNiInterface, (byte)0, "", CWBaseDefinitions.PERSISTENT.VALUE), null);
             // The interface selection is transferred, while tag and address are written on each
             // value change.
-            GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.NiInterface).Handling = CWBaseDefinitions.HANDLING.BY_TRANSFER;
-            AddObject((int)enumVariable.NiDefinition, new CWGenericDataType(_cstrVarNiDefinition, "", "", CWBaseDefinitions.PERSISTENT.NONE ), null);
-            AddObject((int)enumVariable.NiInterfaceCombo, new CWGenericDataType(_cstrVarNiIfComboBox, "", "", CWBaseDefinitions.PERSISTENT.NONE ), null);
-            AddObject((int)enumVariable.AboutManufacturer, new CWGenericDataType(_cstrVarAboutManufacturer, "Example Devices GmbH", "", CWBaseDefinitions.PERSISTENT.NONE), null);
-            AddObject((int)enumVariable.AboutVersion, new CWGenericDataType(_cstrVarAboutVersion, version, "", CWBaseDefinitions.PERSISTENT.NONE), null);
-            AddObject((int)enumVariable.AboutCopyright, new CWGenericDataType(_cstrVarAboutCopyright, "© 2010 Example Devices GmbH", "", CWBaseDefinitions.PERSISTENT.NONE), null);
-            AddObject((int)enumVariable.AboutInstallationPath, new CWGenericDataType(_cstrVarAboutInstallationPath, base.GetType().Assembly.Location, "", CWBaseDefinitions.PERSISTENT.NONE), null);
-            AddObject((int)enumVariable.AboutSerialNumber, new CWGenericDataType(_cstrVarAboutSerial, serialNumber, "", CWBaseDefinitions.PERSISTENT.NONE), null);
-            AddObject((int)enumVariable.ActualDTM, new CWGenericDataType(_cstrVarActualDTM, (byte)0, "", CWBaseDefinitions.PERSISTENT.CLIENT_MODULE_DRIVER | CWBaseDefinitions.PERSISTENT.CLIENT_MODULE_INTERFACE | CWBaseDefinitions.PERSISTENT.CLIENT_DRIVER | CWBaseDefinitions.PERSISTENT.CLIENT_INTERFACE), null);
-            AddObject((int)enumVariable.DeviceDefinition, new CWGenericDataType(_cstrVarDeviceDefinition, "", "", CWBaseDefinitions.PERSISTENT.NONE ), null);
-            AddObject((int)enumVariable.DeviceCombo1, new CWGenericDataType(_cstrVarDeviceCombo1, "","", CWBaseDefinitions.PERSISTENT.NONE), null);
-            AddObject((int)enumVariable.LiveList, new CWGenericDataType(_cstrLiveList, "", "", CWBaseDefinitions.PERSISTENT.NONE), null);
-            AddObject((int)enumVariable.DeviceTag, new CWGenericDataType(_cstrVarDeviceTag, "", "", CWBaseDefinitions.PERSISTENT.NONE), null);
+            GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.NiInterface).Handling = CWBaseDefinitions.HANDLING.READWRITE;
+            AddObject((int)enumVariable.NiDefinition, new CWGenericDataType(_cstrVarNiDefinition, "", "", CWBaseDefinitions.PERSISTENT.NOTHING ), null);
+            AddObject((int)enumVariable.NiInterfaceCombo, new CWGenericDataType(_cstrVarNiIfComboBox, "", "", CWBaseDefinitions.PERSISTENT.NOTHING ), null);
+            AddObject((int)enumVariable.AboutManufacturer, new CWGenericDataType(_cstrVarAboutManufacturer, "Example Devices GmbH", "", CWBaseDefinitions.PERSISTENT.NOTHING), null);
+            AddObject((int)enumVariable.AboutVersion, new CWGenericDataType(_cstrVarAboutVersion, version, "", CWBaseDefinitions.PERSISTENT.NOTHING), null);
+            AddObject((int)enumVariable.AboutCopyright, new CWGenericDataType(_cstrVarAboutCopyright, "© 2010 Example Devices GmbH", "", CWBaseDefinitions.PERSISTENT.NOTHING), null);
+            AddObject((int)enumVariable.AboutInstallationPath, new CWGenericDataType(_cstrVarAboutInstallationPath, base.GetType().Assembly.Location, "", CWBaseDefinitions.PERSISTENT.NOTHING), null);
+            AddObject((int)enumVariable.AboutSerialNumber, new CWGenericDataType(_cstrVarAboutSerial, serialNumber, "", CWBaseDefinitions.PERSISTENT.NOTHING), null);
+            AddObject((int)enumVariable.ActualDTM, new CWGenericDataType(_cstrVarActualDTM, (byte)0, "", CWBaseDefinitions.PERSISTENT.VALUE), null);
+            AddObject((int)enumVariable.DeviceDefinition, new CWGenericDataType(_cstrVarDeviceDefinition, "", "", CWBaseDefinitions.PERSISTENT.NOTHING ), null);
+            AddObject((int)enumVariable.DeviceCombo1, new CWGenericDataType(_cstrVarDeviceCombo1, "","", CWBaseDefinitions.PERSISTENT.NOTHING), null);
+            AddObject((int)enumVariable.LiveList, new CWGenericDataType(_cstrLiveList, "", "", CWBaseDefinitions.PERSISTENT.NOTHING), null);
+            AddObject((int)enumVariable.DeviceTag, new CWGenericDataType(_cstrVarDeviceTag, "", "", CWBaseDefinitions.PERSISTENT.NOTHING), null);
             // A change of the tag or address value by the user is written to the selected child
             // DTM.
-            GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.DeviceTag).AddValueDelegate(new ValueChanged(this.OnDeviceTagChanged));
-            GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.DeviceTag).Handling = CWBaseDefinitions.HANDLING.BY_CHANGE_VALUE;
-            AddObject((int)enumVariable.DeviceAddress, new CWGenericDataType(_cstrVarDeviceAddress, (byte)0, "", CWBaseDefinitions.PERSISTENT.NONE), null);
-            GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.DeviceAddress).AddValueDelegate(new ValueChanged(this.OnAddressChanged));
-            GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.DeviceAddress).Handling = CWBaseDefinitions.HANDLING.BY_CHANGE_VALUE;
+            GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceTag).AddValueDelegate(new ValueChanged(this.OnDeviceTagChanged));
+            GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceTag).Handling = CWBaseDefinitions.HANDLING.READWRITE;
+            AddObject((int)enumVariable.DeviceAddress, new CWGenericDataType(_cstrVarDeviceAddress, (byte)0, "", CWBaseDefinitions.PERSISTENT.NOTHING), null);
+            GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceAddress).AddValueDelegate(new ValueChanged(this.OnAddressChanged));
+            GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceAddress).Handling = CWBaseDefinitions.HANDLING.READWRITE;
 
             // This runs after NiDefinition is added, because it writes the interface enumeration
             // into that object.
             SetInterfaceConfiguration();
 
-            AddObject(new CWGenericDataType("Menu1", "Interface", "", CWBaseDefinitions.PERSISTENT.NONE), null);
-            AddObject(new CWGenericDataType("SetDDTMAddress_Menu", "SetAddress", "", CWBaseDefinitions.PERSISTENT.NONE), null);
-            AddObject(new CWGenericDataType("AboutMenu", "Interface", "", CWBaseDefinitions.PERSISTENT.NONE), null);
+            AddObject(new CWGenericDataType("Menu1", "Interface", "", CWBaseDefinitions.PERSISTENT.NOTHING), null);
+            AddObject(new CWGenericDataType("SetDDTMAddress_Menu", "SetAddress", "", CWBaseDefinitions.PERSISTENT.NOTHING), null);
+            AddObject(new CWGenericDataType("AboutMenu", "Interface", "", CWBaseDefinitions.PERSISTENT.NOTHING), null);
         }
 
         protected override void OnInitialized()
@@ -266,7 +254,7 @@ namespace MineLinDTM
 
         void OnStateChange(CWBaseDefinitions.FDT_STATE oldState, CWBaseDefinitions.FDT_STATE newState)
         {
-            if (newState == CWBaseDefinitions.FDT_STATE.WORKING)
+            if (newState == CWBaseDefinitions.FDT_STATE.RUNNING)
             {
                 DTMModule.ActiveX.AddDelegate(new DelegateActiveXChange(this.GuiOpenedOrClosed));
             }
@@ -276,7 +264,7 @@ namespace MineLinDTM
         {
             // The interface list is refreshed only outside the offline state, and only when the
             // configuration function is opened.
-            if (DTMModule.CurrentState != CWBaseDefinitions.FDT_STATE.OFFLINE)
+            if (DTMModule.CurrentState != CWBaseDefinitions.FDT_STATE.COMMUNICATIONSET)
             {
                 if (bOpened == true && functionId == _cbyConfigurationFunctionId)
                 {
@@ -294,7 +282,7 @@ namespace MineLinDTM
                     // Clear device list first
                     this.SetDefaultValue();
                     ((CFFDriverComm)CommModule).AddJob(new clsAsyncJob(0,
-                                                                     "SetDeviceCombobox", new delAsyncJobExecute(this.HandleSetCombobox), false));
+                                                                     "SetDeviceCombobox", new delAsyncJobExecute(this.HandleSetCombobox)));
                 }
                 // Remembers whether the Set Address function is open. Both opening and closing are
                 // recorded.
@@ -306,9 +294,9 @@ namespace MineLinDTM
         {
             // Detach OnActualDTMChanged while the list is reset and ActualDTM is forced to 0.
             // Otherwise the reset would act as a user selection of entry 0.
-            this.GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.ActualDTM).RemoveValueDelegate(new ValueChanged(OnActualDTMChanged));
-            this.GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.DeviceAddress).Handling = CWBaseDefinitions.HANDLING.BY_CHANGE_VALUE;
-            this.GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.DeviceTag).Handling = CWBaseDefinitions.HANDLING.BY_CHANGE_VALUE;
+            this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.ActualDTM).RemoveValueDelegate(new ValueChanged(OnActualDTMChanged));
+            this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceAddress).Handling = CWBaseDefinitions.HANDLING.READWRITE;
+            this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceTag).Handling = CWBaseDefinitions.HANDLING.READWRITE;
 
             StringBuilder deviceList = new StringBuilder();
             deviceList.Append(_cstrDefaultDeviceList);
@@ -317,7 +305,7 @@ namespace MineLinDTM
 
             // Reattach only after the default list is in place, so later selections by the user
             // are handled again.
-            GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.ActualDTM).AddValueDelegate(new ValueChanged(this.OnActualDTMChanged));
+            GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.ActualDTM).AddValueDelegate(new ValueChanged(this.OnActualDTMChanged));
         }
 
         private void AddDeviceList2XML(StringBuilder deviceList, bool bSetInitialValue )
@@ -331,16 +319,16 @@ namespace MineLinDTM
             buffer.Append(deviceList.ToString());
             buffer.Append(_cstrEndDeviceList);
             
-            this.GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.DeviceDefinition).Value = buffer.ToString();
+            this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceDefinition).Value = buffer.ToString();
             if (bSetInitialValue)
             {
-                this.GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.ActualDTM).Value = ((byte)0);
+                this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.ActualDTM).Value = ((byte)0);
             }
             else
             {
                 // Assign the current selection back to ActualDTM so the existing choice is kept
                 // after DeviceDefinition was replaced with a new list.
-                this.GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.ActualDTM).Value = this.GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.ActualDTM).Value;
+                this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.ActualDTM).Value = this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.ActualDTM).Value;
             }
         }
 
@@ -429,7 +417,7 @@ namespace MineLinDTM
                     // Starting the manager is offered only when opening a session fails. The user
                     // must confirm.
                     if (DTMModule.Dialog.FdtMessageBox(DTMModule.Resource.GetResourceLabel(_cstrDianavLocScope, _cstrLabelStartNIQuestion),
-                        CWBaseDefinitions.MSGBOXTYPE.YESNO_QUESTION, CWBaseDefinitions.MSGBOXBTNGROUP.YES, CWBaseDefinitions.MSGBOXBTN.YES) == CWBaseDefinitions.MSGBOXBTN.YES)
+                        CWBaseDefinitions.MSGBOXTYPE.QUESTION, CWBaseDefinitions.MSGBOXBTNGROUP.YES_NO, CWBaseDefinitions.MSGBOXBTN.YES) == CWBaseDefinitions.MSGBOXBTN.YES)
                     {
                         string _cstrNIPath = GetCMPathFromRegistry();
                         if (!string.IsNullOrEmpty(_cstrNIPath))
@@ -458,7 +446,7 @@ namespace MineLinDTM
                         else
                         {
                             DTMModule.Dialog.FdtMessageBox(DTMModule.Resource.GetResourceLabel(_cstrDianavLocScope, _cstrLabelNIDriverNotStarted),
-                                CWBaseDefinitions.MSGBOXTYPE.OK_INFORMATION, CWBaseDefinitions.MSGBOXBTNGROUP.OK, CWBaseDefinitions.MSGBOXBTN.UNDEFINED);
+                                CWBaseDefinitions.MSGBOXTYPE.INFORMATION, CWBaseDefinitions.MSGBOXBTNGROUP.OK, CWBaseDefinitions.MSGBOXBTN.NONE);
                         }
 
                     }
@@ -466,7 +454,7 @@ namespace MineLinDTM
                     {
 
                         DTMModule.Dialog.FdtMessageBox(DTMModule.Resource.GetResourceLabel(_cstrDianavLocScope, _cstrLabelNINotInstalled),
-                                CWBaseDefinitions.MSGBOXTYPE.OK_INFORMATION, CWBaseDefinitions.MSGBOXBTNGROUP.OK, CWBaseDefinitions.MSGBOXBTN.UNDEFINED);
+                                CWBaseDefinitions.MSGBOXTYPE.INFORMATION, CWBaseDefinitions.MSGBOXBTNGROUP.OK, CWBaseDefinitions.MSGBOXBTN.NONE);
                     }
                 }
                 // Either the first session open or one of the retries succeeded. Only then is the
@@ -506,7 +494,7 @@ namespace MineLinDTM
                         "    <ID NAME=\"NiInterface\">   <LABEL>NI Interface</LABEL>\n   <CONFIRM_TOOLTIP>Press ENTER to confirm</CONFIRM_TOOLTIP>\n");
                     strInterfaceList.Append(serializedInterface.ToString());
                     strInterfaceList.Append(_cstrEndDeviceList);
-                    GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.NiDefinition).Value = strInterfaceList.ToString();
+                    GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.NiDefinition).Value = strInterfaceList.ToString();
                    
                 // Close NI session
                     CFFNIFB.nifClose(iSession);
@@ -517,7 +505,7 @@ namespace MineLinDTM
             {
                 // On an exception the user is told, and the same single offline entry is published
                 // so the combo box is never left empty.
-                DTMModule.Dialog.FdtMessageBox(DTMModule.Resource.GetResourceLabel(_cstrDianavLocScope, _cstrLabelInterfaceError), CWBaseDefinitions.MSGBOXTYPE.OK_INFORMATION, CWBaseDefinitions.MSGBOXBTNGROUP.OK, CWBaseDefinitions.MSGBOXBTN.UNDEFINED);
+                DTMModule.Dialog.FdtMessageBox(DTMModule.Resource.GetResourceLabel(_cstrDianavLocScope, _cstrLabelInterfaceError), CWBaseDefinitions.MSGBOXTYPE.INFORMATION, CWBaseDefinitions.MSGBOXBTNGROUP.OK, CWBaseDefinitions.MSGBOXBTN.NONE);
                 StringBuilder serializedInterfaceException = new StringBuilder();
                 interfaceNames = new string[1];
                 interfaceNames[0] = "Offline Interface";
@@ -530,7 +518,7 @@ namespace MineLinDTM
                     "    <ID NAME=\"NiInterface\">   <LABEL>NI Interface</LABEL>\n   <CONFIRM_TOOLTIP>Press ENTER to confirm</CONFIRM_TOOLTIP>\n");
                 strInterfaceList.Append(serializedInterfaceException.ToString());
                 strInterfaceList.Append(_cstrEndDeviceList);
-                GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.NiDefinition).Value = strInterfaceList.ToString();
+                GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.NiDefinition).Value = strInterfaceList.ToString();
             }
         }
 
@@ -579,23 +567,23 @@ namespace MineLinDTM
                             byAddress = byte.Parse(strAddress);
                         }
                         //Remove Delegate from address DataCollector
-                        this.GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.DeviceAddress).RemoveValueDelegate(new ValueChanged(OnAddressChanged));
-                        this.GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.DeviceAddress).Value = byAddress;
-                        GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.DeviceAddress).AddValueDelegate(new ValueChanged(this.OnAddressChanged));
+                        this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceAddress).RemoveValueDelegate(new ValueChanged(OnAddressChanged));
+                        this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceAddress).Value = byAddress;
+                        GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceAddress).AddValueDelegate(new ValueChanged(this.OnAddressChanged));
                         //Remove Delegate from tag data collector
-                        this.GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.DeviceTag).RemoveValueDelegate(new ValueChanged(OnDeviceTagChanged));
-                        this.GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.DeviceTag).Value = strTag;
-                        GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.DeviceTag).AddValueDelegate(new ValueChanged(this.OnDeviceTagChanged));
+                        this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceTag).RemoveValueDelegate(new ValueChanged(OnDeviceTagChanged));
+                        this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceTag).Value = strTag;
+                        GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceTag).AddValueDelegate(new ValueChanged(this.OnDeviceTagChanged));
                         //Set to Transfer on Change again
-                        GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.DeviceAddress).Handling = CWBaseDefinitions.HANDLING.BY_TRANSFER;
-                        GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.DeviceTag).Handling = CWBaseDefinitions.HANDLING.BY_TRANSFER;
+                        GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceAddress).Handling = CWBaseDefinitions.HANDLING.READWRITE;
+                        GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceTag).Handling = CWBaseDefinitions.HANDLING.READWRITE;
 
                     }
                     else
                     {
                         DTMModule.Events.OnErrorMessage("SystemTag: " + strSystemTag + " , Message: GetParameter document is not valid");
-                        this.GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.DeviceAddress).Handling = CWBaseDefinitions.HANDLING.BY_CHANGE_VALUE;
-                        this.GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.DeviceTag).Handling = CWBaseDefinitions.HANDLING.BY_CHANGE_VALUE;
+                        this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceAddress).Handling = CWBaseDefinitions.HANDLING.READWRITE;
+                        this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceTag).Handling = CWBaseDefinitions.HANDLING.READWRITE;
 
 
                     }
@@ -611,7 +599,7 @@ namespace MineLinDTM
             if (((CFFDriverChannel)DTMModule.Channel("FFH1")).DTMSystemTags.Count > 0)
             {
                 // ActualDTM is used as an index into the channel's system tag list.
-                byte bActualDTM = (byte)this.GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.ActualDTM).Value;
+                byte bActualDTM = (byte)this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.ActualDTM).Value;
                 string strSystemTag = ((CFFDriverChannel)DTMModule.Channel("FFH1")).DTMSystemTags[bActualDTM] as String;
                 IDtmParameter chilDTM = DTMModule.Topology.GetDtmForSystemTag(strSystemTag) as IDtmParameter;
                 if (chilDTM != null)
@@ -651,7 +639,7 @@ namespace MineLinDTM
         {
             if (((CFFDriverChannel)DTMModule.Channel("FFH1")).DTMSystemTags.Count > 0)
             {
-                byte bActualDTM = (byte)this.GetObject(CWBaseDefinitions.DATASET.Interface, (int)enumVariable.ActualDTM).Value;
+                byte bActualDTM = (byte)this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.ActualDTM).Value;
                 string strSystemTag = ((CFFDriverChannel)DTMModule.Channel("FFH1")).DTMSystemTags[bActualDTM] as String;
                 IDtmParameter chilDTM = DTMModule.Topology.GetDtmForSystemTag(strSystemTag) as IDtmParameter;
                 if (chilDTM != null)

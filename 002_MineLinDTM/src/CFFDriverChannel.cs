@@ -4,7 +4,6 @@ using System.Collections;
 using CWBaseDefinitions;
 using CyleNor;
 using DorbeDor;
-using XPCustomSDK1Manager;
 
 namespace MineLinDTM
 {
@@ -185,7 +184,7 @@ namespace MineLinDTM
 					if (((CFFProtocolGenerator)ffJob.ProtocolGenerator).FFTransactionType == CFFProtocolGenerator.FF_TRANSACTION_TYPE.FF_INITIATE)
 					{
 						// Check if an Establish Channel has already be triggered
-						CommInfo commInfo = base.GetCommInfo(((CFFProtocolGenerator)ffJob.ProtocolGenerator).ConnectCommunicationReference);
+						BaseConnectInfo commInfo = base.GetCommInfo(((CFFProtocolGenerator)ffJob.ProtocolGenerator).ConnectCommunicationReference);
 						if (commInfo != null)
 						{
 							blnReply = base.HandleIFdtCommunication_TransactionRequest(strInvokeId, strXMLTransactionRequest);
@@ -274,7 +273,7 @@ namespace MineLinDTM
 			string feature = "ZENBEFEN|10";
 			
 			bool blnReply = false;
-			if(uLicense.AttachClient(feature, "Channels=1&","FF CommDTM (FDT1.2)") == CyleNor.License.enumLicenseStatus.LICENSE_VALID)
+			if(uLicense.AttachClient(feature, "Channels=1&","FF CommDTM (FDT1.2)") == CyleNor.License.enumLicenseStatus.ID_LIC_VALID)
 			{
 				blnReply = true;
 			}

@@ -95,7 +95,7 @@ namespace MineLinDTM
 		public override bool ConnectRequest()
 		{
 			bool bRes = false;
-			FDTStateChangeRequest(FDT_STATE.FDT_STATE_PD_CONNECTING);
+			FDTStateChangeRequest(FDT_STATE.GOINGONLINE);
 
 			if(_aControllers != null && _aControllers[0] != null)
 			{
@@ -104,14 +104,14 @@ namespace MineLinDTM
 
 			if(bRes)
 			{
-				if(bRes = FDTStateChangeRequest(FDT_STATE.FDT_STATE_PD_CONNECTED))
+				if(bRes = FDTStateChangeRequest(FDT_STATE.ONLINE_VALIDATING))
 				{
-					bRes = FDTStateChangeRequest(FDT_STATE.FDT_STATE_CONFIGURATION_CONNECTED);
+					bRes = FDTStateChangeRequest(FDT_STATE.ONLINE);
 				}
 			}
 			else
 			{
-				FDTStateChangeRequest(FDT_STATE.FDT_STATE_OFFLINE);
+				FDTStateChangeRequest(FDT_STATE.COMMUNICATIONSET);
 			}
 
 			return bRes;
@@ -123,7 +123,7 @@ namespace MineLinDTM
 		/// </summary>
 		public override bool DisconnectRequest()
 		{
-			FDTStateChangeRequest(FDT_STATE.FDT_STATE_PD_DISCONNECTING);
+			FDTStateChangeRequest(FDT_STATE.GOINGOFFLINE);
 			if(_aControllers != null && _aControllers[0] != null)
 			{
 				FFController.PrepareToDisconnectInterface();
@@ -222,26 +222,26 @@ namespace MineLinDTM
 		{
 			switch(newState)
 			{
-				case CWBaseDefinitions.FDT_STATE.FDT_STATE_ONLINE	:
+				case CWBaseDefinitions.FDT_STATE.ONLINE_VALIDATING	:
 					((CFFDriverXMLConverter)XMLConverter).InitializeXmlValidater(DTMModule.XMLSchemaPath, DTMModule.DtmDataPath);
 					break;
 
-				case CWBaseDefinitions.FDT_STATE.FDT_STATE_CONFIGURATION_DISCONNECTED:
+				case CWBaseDefinitions.FDT_STATE.CONFIGURED:
 
-					if(oldState == CWBaseDefinitions.FDT_STATE.FDT_STATE_OFFLINE)
+					if(oldState == CWBaseDefinitions.FDT_STATE.COMMUNICATIONSET)
 					{
-						BOModule.GetObject(CWBaseDefinitions.DATASET.DATASET_MAIN,13).Handling = HANDLING.HANDLING_WRITEABLE;
-						BOModule.WriteValue(CWBaseDefinitions.DATASET.DATASET_MAIN,3,1);
+						BOModule.GetObject(CWBaseDefinitions.DATASET.OFFLINE,13).Handling = HANDLING.READWRITE;
+						BOModule.WriteValue(CWBaseDefinitions.DATASET.OFFLINE,3,1);
 					}
 					break;
 
-				case CWBaseDefinitions.FDT_STATE.FDT_STATE_CONFIGURATION_CONNECTED:
+				case CWBaseDefinitions.FDT_STATE.ONLINE:
 
-					BOModule.GetObject(CWBaseDefinitions.DATASET.DATASET_MAIN,13).Handling = HANDLING.HANDLING_READONLY;
-					BOModule.WriteValue(CWBaseDefinitions.DATASET.DATASET_MAIN,3,0);
+					BOModule.GetObject(CWBaseDefinitions.DATASET.OFFLINE,13).Handling = HANDLING.READONLY;
+					BOModule.WriteValue(CWBaseDefinitions.DATASET.OFFLINE,3,0);
 					break;
 
-				case CWBaseDefinitions.FDT_STATE.FDT_STATE_OFFLINE:
+				case CWBaseDefinitions.FDT_STATE.COMMUNICATIONSET:
 					//Must reinit the communication port.
 					Configuration.DirectConnect = true;
 					break;
@@ -261,14 +261,14 @@ namespace MineLinDTM
 			if( Job != null)
 			{
 				//If Failed, Log
-				if(Job.JobState == enumJobState.Failed)
+				if(Job.JobState == enumJobState.FinishedError)
 				{
 					LogFailedJob(Job, "OnJobStatusChange");
 				}
 
 				if( Job.GetType() == typeof(CStdDriverConnectJob))
 				{
-					if(Job.JobState == enumJobState.Failed || Job.JobState == enumJobState.Aborted)
+					if(Job.JobState == enumJobState.FinishedError || Job.JobState == enumJobState.AbortByCallee)
 					{
 						//If Failed callback Connectresponse
 						if(Job.Channel != null)
@@ -276,16 +276,16 @@ namespace MineLinDTM
 							((CStdDriverChannel)Job.Channel).OnConnectResponse((CStdDriverConnectJob) Job);
 						}
 
-						if(Job.JobState == enumJobState.Failed)
+						if(Job.JobState == enumJobState.FinishedError)
 						{
-							DTMModule.Dialog.FdtMessageBox(((CFFDriverMain)DTMModule).Resources.GetString(_cstrCOMPortOpeningFailed), MSGBOXTYPE.FDT_MB_ERROR, MSGBOXBTNGROUP.FDT_MB_OK, MSGBOXBTN.FDT_MB_BUTTON1);
+							DTMModule.Dialog.FdtMessageBox(((CFFDriverMain)DTMModule).Resources.GetString(_cstrCOMPortOpeningFailed), MSGBOXTYPE.STOP, MSGBOXBTNGROUP.OK, MSGBOXBTN.OK);
 						}
 						_enCommState = enumCommState.Idle;
 					}
 				}
 				else if( Job.GetType() == typeof(CStdDriverDisconnectJob))
 				{
-					if(Job.JobState == enumJobState.Failed || Job.JobState == enumJobState.Aborted)
+					if(Job.JobState == enumJobState.FinishedError || Job.JobState == enumJobState.AbortByCallee)
 					{
 						//If Failed callback DisconnectResponse
 						if(Job.Channel != null)
@@ -293,18 +293,18 @@ namespace MineLinDTM
 							((CStdDriverChannel)Job.Channel).OnDisconnectResponse((CStdDriverDisconnectJob) Job);
 						}
 
-						if(Job.JobState == enumJobState.Failed)
+						if(Job.JobState == enumJobState.FinishedError)
 						{
-							DTMModule.Dialog.FdtMessageBox(((CFFDriverMain)DTMModule).Resources.GetString(_cstrCOMPortClosingFailed), MSGBOXTYPE.FDT_MB_ERROR, MSGBOXBTNGROUP.FDT_MB_OK, MSGBOXBTN.FDT_MB_BUTTON1);
+							DTMModule.Dialog.FdtMessageBox(((CFFDriverMain)DTMModule).Resources.GetString(_cstrCOMPortClosingFailed), MSGBOXTYPE.STOP, MSGBOXBTNGROUP.OK, MSGBOXBTN.OK);
 						}
 						_enCommState = enumCommState.Idle;
 					}
 				}
 				else if( Job.GetType() == typeof(CStdDriverTransactionJob))
 				{
-					if(Job.JobState == enumJobState.Failed)
+					if(Job.JobState == enumJobState.FinishedError)
 					{
-						DTMModule.Dialog.FdtMessageBox(((CFFDriverMain)DTMModule).Resources.GetString(_cstrCommunicationFailed), MSGBOXTYPE.FDT_MB_ERROR, MSGBOXBTNGROUP.FDT_MB_OK, MSGBOXBTN.FDT_MB_BUTTON1);
+						DTMModule.Dialog.FdtMessageBox(((CFFDriverMain)DTMModule).Resources.GetString(_cstrCommunicationFailed), MSGBOXTYPE.STOP, MSGBOXBTNGROUP.OK, MSGBOXBTN.OK);
 						// The transaction is aborted first, and the controller gets OnAbort only
 						// when the recorded state is FF.
 						AbortTransactionJob((CStdDriverChannel)Job.Channel);
@@ -324,7 +324,7 @@ namespace MineLinDTM
 						_enCommState = enumCommState.Idle;
 					}
 
-					if(Job.JobState == enumJobState.Aborted)
+					if(Job.JobState == enumJobState.AbortByCallee)
 					{
 						if(Job.Channel != null)
 						{
@@ -335,7 +335,7 @@ namespace MineLinDTM
 				} 
 				else if( Job.GetType() == typeof(CStdDriverScanJob))
 				{
-					if(Job.JobState == enumJobState.Failed || Job.JobState == enumJobState.Aborted)
+					if(Job.JobState == enumJobState.FinishedError || Job.JobState == enumJobState.AbortByCallee)
 					{
 						//If Failed callback Connectresponse
 						if(Job.Channel != null)
@@ -343,11 +343,11 @@ namespace MineLinDTM
 							((CStdDriverChannel)Job.Channel).OnScanResponse((CStdDriverScanJob) Job);
 						}
 						
-						if(Job.JobState == enumJobState.Failed)
+						if(Job.JobState == enumJobState.FinishedError)
 						{
 							// A failed scan shows the same port-opening message as a failed
 							// connect.
-							DTMModule.Dialog.FdtMessageBox(((CFFDriverMain)DTMModule).Resources.GetString(_cstrCOMPortOpeningFailed), MSGBOXTYPE.FDT_MB_ERROR, MSGBOXBTNGROUP.FDT_MB_OK, MSGBOXBTN.FDT_MB_BUTTON1);
+							DTMModule.Dialog.FdtMessageBox(((CFFDriverMain)DTMModule).Resources.GetString(_cstrCOMPortOpeningFailed), MSGBOXTYPE.STOP, MSGBOXBTNGROUP.OK, MSGBOXBTN.OK);
 						}
 						_enCommState = enumCommState.Idle;
 					}
@@ -401,7 +401,7 @@ namespace MineLinDTM
 			if(Job != null)
 			{
 				// Null checks repeat the outer guard, so the "null" text is never written.
-				AddLog(  string.Format("Job failed, JobID={0}, ErrorCode={1}",((Job != null) ? Job.ID : "null"),((Job != null) ? Job.ErrorCode.ToString() : "null")), enumLogMessageType.ERROR);
+				AddLog(  string.Format("Job failed, JobID={0}, ErrorCode={1}",((Job != null) ? Job.ID : "null"),((Job != null) ? Job.ErrorCode.ToString() : "null")), enumLogMessageType.Error);
 			}
 		}
 
@@ -429,7 +429,7 @@ namespace MineLinDTM
 
             if (Job is MineLinDTM.clsJob.clsJobDisconnectResponse)
 			{
-				bRes = FDTStateChangeRequest(FDT_STATE.FDT_STATE_OFFLINE);
+				bRes = FDTStateChangeRequest(FDT_STATE.COMMUNICATIONSET);
 			}
             else if (Job is MineLinDTM.clsJob.CJobOnAbortFF)
             {

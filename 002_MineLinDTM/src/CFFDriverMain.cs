@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using CWBaseDefinitions;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using CWXMLDocuments;
 using System.Reflection;
 using System.Diagnostics;
 using System.Resources;
@@ -21,11 +20,7 @@ using Jigfdt.Fdt100;
 
 using DorbeDor;
 using CyleNor;
-using CWBase;
-using CWBaseSerializer;
-using CWJobManager;
 using XPCustomSDK1Manager;
-using XPComponent.CustomSDK1Manager;
 
 
 
@@ -425,8 +420,8 @@ namespace MineLinDTM
             CultureInfo ci = new CultureInfo(LanguageId, false);
             Thread.CurrentThread.CurrentUICulture = ci;
 
-            uFuncInfo.AddStandardFunction(APPLIDS.COMRTE, "", "", _ciStandardFunctionIdConfiguration,
-                STATUS.READY | STATUS.ONLINE, _cstrDTMGuiProgId, "", DATASET.PRJT);
+            uFuncInfo.AddStandardFunction(APPLIDS.CONFIGURATION, "", "", _ciStandardFunctionIdConfiguration,
+                STATUS.ENABLED, _cstrDTMGuiProgId, "", DATASET.OFFLINE);
 
 
 
@@ -434,20 +429,20 @@ namespace MineLinDTM
             // live list offline only; an upgraded one offers it online.
             if (_bIsBasicDTM)
             {
-                uFuncInfo.AddUserFunction(_cstrUserFunctionLiveList, "", "", _ciUserFunctionIdLiveList, STATUS.OFFLINE, FEATURE.F_BASIC, _cstrLiveListGuiProgId, "", DATASET.PRJT);
+                uFuncInfo.AddUserFunction(_cstrUserFunctionLiveList, "", "", _ciUserFunctionIdLiveList, STATUS.ENABLED_OFFLINE, FEATURE.HASGUI, _cstrLiveListGuiProgId, "", DATASET.OFFLINE);
             }
             else
             {
-                uFuncInfo.AddUserFunction(_cstrUserFunctionLiveList, "", "", _ciUserFunctionIdLiveList, STATUS.ONLINE, FEATURE.F_BASIC, _cstrLiveListGuiProgId, "", DATASET.PRJT);
+                uFuncInfo.AddUserFunction(_cstrUserFunctionLiveList, "", "", _ciUserFunctionIdLiveList, STATUS.ENABLED_ONLINE, FEATURE.HASGUI, _cstrLiveListGuiProgId, "", DATASET.OFFLINE);
             }
 
 
             // About is an advanced feature, while Set Address and the live list are basic.
             uFuncInfo.AddUserFunction(_cstrUserFunctionAbout, "", "", _ciUserFunctionIdAbout,
-        STATUS.READY | STATUS.ONLINE, FEATURE.F_ADVANCED, _cstrDTMGuiProgId, "", DATASET.PRJT);
+        STATUS.ENABLED, FEATURE.HASGUI | FEATURE.PRINTABLE, _cstrDTMGuiProgId, "", DATASET.OFFLINE);
 
 			uFuncInfo.AddUserFunction(_cstrUserFunctionSetAddress, "", "", _ciUserFunctionIdSetAddress,
-		                       STATUS.READY | STATUS.ONLINE, FEATURE.F_BASIC, _cstrDTMGuiProgId, "", DATASET.PRJT);
+		                       STATUS.ENABLED, FEATURE.HASGUI, _cstrDTMGuiProgId, "", DATASET.OFFLINE);
             return true;
         }
 
@@ -458,13 +453,13 @@ namespace MineLinDTM
 
             // Parameters report DtmDeviceName, while the information below reports the fixed
             // _cstrNameComm.
-            uParamInfo.Initialize(DtmDeviceName, "ZenbeFen GmbH", DTMACCESS.TESTED, AssemblyVersion.ToString(4), _sdtDTMDate);
+            uParamInfo.Initialize(DtmDeviceName, "ZenbeFen GmbH", DTMACCESS.READWRITE, AssemblyVersion.ToString(4), _sdtDTMDate);
 
-            uParamInfo.AddLanguage(LANGUAGE_ID.LANGUAGE_ID_GERMAN);
-            uParamInfo.AddLanguage(LANGUAGE_ID.LANGUAGE_ID_ENGLISH);
+            uParamInfo.AddLanguage(LANGUAGE_ID.GERMAN_GER);
+            uParamInfo.AddLanguage(LANGUAGE_ID.ENGLISH_US);
 
             // all busses
-            uParamInfo.AddBusCategory(_cstrBusCategorySupported, _cstrProtocolName, COMMTYPE.OFFLINE);
+            uParamInfo.AddBusCategory(_cstrBusCategorySupported, _cstrProtocolName, COMMTYPE.SUPPORTED);
 
             return true;
         }
@@ -472,18 +467,18 @@ namespace MineLinDTM
 
         protected override void HandleIDtmInformation_GetInformation(ref CyleNor.InformationInfo DtmInfo)
         {
-            DtmInfo.Initialize(_cstrNameComm, "ZenbeFen GmbH", DTMACCESS.TESTED,
+            DtmInfo.Initialize(_cstrNameComm, "ZenbeFen GmbH", DTMACCESS.READWRITE,
                 AssemblyVersion.ToString(4), _sdtDTMDate);
 
             // The device type repeats the languages and bus category given in CalculateParameters;
             // both places must be changed together.
-            CWBaseDefinitions.DeviceTypeInfo myDev = new CWBaseDefinitions.DeviceTypeInfo(_cstrNameComm, "ZenbeFen GmbH", "", "", "", DTMACCESS.TESTED,
+            CWBaseDefinitions.DeviceTypeInfo myDev = new CWBaseDefinitions.DeviceTypeInfo(_cstrNameComm, "ZenbeFen GmbH", "", "", "", DTMACCESS.READWRITE,
             AssemblyVersion.ToString(4), _sdtDTMDate);
 
-            myDev.AddLanguage(LANGUAGE_ID.LANGUAGE_ID_GERMAN);
-            myDev.AddLanguage(LANGUAGE_ID.LANGUAGE_ID_ENGLISH);
+            myDev.AddLanguage(LANGUAGE_ID.GERMAN_GER);
+            myDev.AddLanguage(LANGUAGE_ID.ENGLISH_US);
 
-            myDev.AddBusCategory(_cstrBusCategorySupported, _cstrProtocolName, COMMTYPE.OFFLINE);
+            myDev.AddBusCategory(_cstrBusCategorySupported, _cstrProtocolName, COMMTYPE.SUPPORTED);
 
             DtmInfo.AddDeviceType(myDev);
         }
@@ -504,7 +499,7 @@ namespace MineLinDTM
             }
             else
             {
-                Dialog.FdtMessageBox(Resource.GetResourceLabel(_strDianavLocScope, _strLabelInterfaceError), MSGBOXTYPE.FDTMSG_MSGBOXTYPE_MESSAGE, MSGBOXBTNGROUP.FDTMSG_MSGBOXBTNGROUP_OK, MSGBOXBTN.FDTMSG_MSGBOXBTN_OK);
+                Dialog.FdtMessageBox(Resource.GetResourceLabel(_strDianavLocScope, _strLabelInterfaceError), MSGBOXTYPE.INFORMATION, MSGBOXBTNGROUP.OK, MSGBOXBTN.OK);
             }
             return ret;
         }
@@ -522,7 +517,7 @@ namespace MineLinDTM
             // unchanged document leaves that object alone.
             if (Parameter.Tag != oldTag)
             {
-                BOModule.GetObject(DATASET.PRJT, 2).Value = Parameter.Tag;
+                BOModule.GetObject(DATASET.OFFLINE, 2).Value = Parameter.Tag;
             }
             return fReturn;
         }
@@ -536,7 +531,7 @@ namespace MineLinDTM
             // This is the opposite direction. When parameters are read, BO object 2 is the source
             // and overwrites Parameter.Tag before the parameter XML is built, so the host sees the
             // value held in the BO.
-            Parameter.Tag = (string)BOModule.GetObject(DATASET.PRJT, 2).Value;
+            Parameter.Tag = (string)BOModule.GetObject(DATASET.OFFLINE, 2).Value;
             strParameters = Parameter.GetParameterInfo();
             return true;
         }
@@ -561,16 +556,16 @@ namespace MineLinDTM
 					string file = _strAssemblyPath;
 					
 					switch ((LANGUAGE_ID) LanguageId) {
-						case LANGUAGE_ID.LANGUAGE_ID_ENGLISH:
+						case LANGUAGE_ID.ENGLISH_US:
 							file = file + _strHelpfileEnglish;
 							break;
-						case LANGUAGE_ID.LANGUAGE_ID_GERMAN:
+						case LANGUAGE_ID.GERMAN_GER:
 							file = file + _strHelpfileGerman;
 							break;
-						case LANGUAGE_ID.LANGUAGE_ID_FRENCH:
+						case LANGUAGE_ID.FRENCH_FR:
 							file = file + _strHelpfileFrench;
 							break;
-						case LANGUAGE_ID.LANGUAGE_ID_ITALIAN:
+						case LANGUAGE_ID.ITALIEN_IT:
 							file = file + _strHelpfileItalian;
 							break;
 						// Any language without its own file falls back to the English help file.
@@ -617,7 +612,7 @@ namespace MineLinDTM
             }
             if (bResult)
             { 
-                strXMLFDTDocumentation = CreateDocumentation(_cstrNameComm, str , DATASET.PRJT);
+                strXMLFDTDocumentation = CreateDocumentation(_cstrNameComm, str , DATASET.OFFLINE);
             }
             return bResult;
         }
@@ -634,14 +629,14 @@ namespace MineLinDTM
             bool bRet = false;
             // The main licence stays attached after this call and is released only in
             // UncheckLicense. Its result alone decides the return value.
-            if (_uLicenseManager.AttachClient(DevelopperMachine, @"Devices=1&", _cstrNameComm) == License.enumLicenseStatus.LS_LICENSED)
+            if (_uLicenseManager.AttachClient(DevelopperMachine, @"Devices=1&", _cstrNameComm) == CyleNor.License.enumLicenseStatus.ID_LIC_VALID)
             {
                 bRet = true;
             }
 
             // The second licence is only probed and then detached straight away. Its one effect is
             // clearing _bIsBasicDTM. Nothing shown sets the flag back to true.
-            if (_uLicenseManagerBasic.AttachClient(DevelopperMachine, @"Modules=2&", _cstrNameComm) == License.enumLicenseStatus.LS_LICENSED)
+            if (_uLicenseManagerBasic.AttachClient(DevelopperMachine, @"Modules=2&", _cstrNameComm) == CyleNor.License.enumLicenseStatus.ID_LIC_VALID)
             {
                 _bIsBasicDTM = false;
             }

@@ -418,7 +418,7 @@ namespace MineLinDTM
 			StringBuilder XMLResponse = new StringBuilder("");
 			// A scan job that has not reached Finalized yields an empty string, not an empty
 			// TopologyScan element.
-			if (Job.JobState == DorbeDor.enumJobState.Finalized)
+			if (Job.JobState == DorbeDor.enumJobState.FinishedSuccess)
 			{
                 ArrayList scanDevInfos = (ArrayList)(Job.ResponseData);
 

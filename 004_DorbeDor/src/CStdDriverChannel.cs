@@ -115,7 +115,7 @@ namespace DorbeDor
                 {
                     if (Tracer != null)
                     {
-                        Tracer.Exception(TRACE_MODULE.TM_COMM, "exception:", ex);
+                        Tracer.Exception(TRACE_MODULE.COMMUNICATION, "exception:", ex);
                     }
                 }
             }
@@ -148,7 +148,7 @@ namespace DorbeDor
                 {
                     if (Tracer != null)
                     {
-                        Tracer.Exception(TRACE_MODULE.TM_COMM, "exception:", ex);
+                        Tracer.Exception(TRACE_MODULE.COMMUNICATION, "exception:", ex);
                     }
                 }
 

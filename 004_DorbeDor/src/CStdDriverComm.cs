@@ -84,7 +84,7 @@ namespace DorbeDor
                     catch (Exception ex)
                     {
                         if (Tracer != null)
-                            Tracer.Exception(TRACE_MODULE.TM_COMM, "Exception:", ex);
+                            Tracer.Exception(TRACE_MODULE.COMMUNICATION, "Exception:", ex);
                     }
                 }
                 _JobManagingThread = null;
@@ -204,13 +204,13 @@ namespace DorbeDor
         public bool AddJob(ICommonJob Job, bool bAsFirst)
         {
             if (Tracer != null)
-                Tracer.Trace(TRACE_MODULE.TM_COMM, TRACE_LEVEL.TL_DATA, "+AddJob");
+                Tracer.Trace(TRACE_MODULE.COMMUNICATION, TRACE_LEVEL.FREQUENTLY, "+AddJob");
 
             bool bRet = true;
             if (Job != null)
             {
                 if (Tracer != null)
-                    Tracer.Trace(TRACE_MODULE.TM_COMM, TRACE_LEVEL.TL_DATA,
+                    Tracer.Trace(TRACE_MODULE.COMMUNICATION, TRACE_LEVEL.FREQUENTLY,
                         String.Format(" AddJob: JobId={0}, JobType={1}", Job.ID, Job.GetType().ToString()));
                 //ジョブの状態変化時ハンドラをセット
                 Job.AddJobStatusChangeDelegate(new DelegateJobStatusChanged(OnJobStatusChange));
@@ -227,7 +227,7 @@ namespace DorbeDor
             }
 
             if (Tracer != null)
-                Tracer.Trace(TRACE_MODULE.TM_COMM, TRACE_LEVEL.TL_DATA,
+                Tracer.Trace(TRACE_MODULE.COMMUNICATION, TRACE_LEVEL.FREQUENTLY,
                     String.Format("-AddJob: return={0}", bRet));
 
             return bRet;
@@ -239,7 +239,7 @@ namespace DorbeDor
         {
             bool bRet = false;
             if (Tracer != null)
-                Tracer.Trace(TRACE_MODULE.TM_COMM, TRACE_LEVEL.TL_DATA, "+OnNewJob");
+                Tracer.Trace(TRACE_MODULE.COMMUNICATION, TRACE_LEVEL.FREQUENTLY, "+OnNewJob");
 
             //スレッドが立ちあがっていなかったらスレッドを起動
             //立ち上がっていたら新しいデータが来たよ、とイベントを投げる
@@ -249,25 +249,25 @@ namespace DorbeDor
                 {
                     _JobManagingThread.Start();
                     if (Tracer != null)
-                        Tracer.Trace(TRACE_MODULE.TM_COMM, TRACE_LEVEL.TL_DATA, "Thread started");
+                        Tracer.Trace(TRACE_MODULE.COMMUNICATION, TRACE_LEVEL.FREQUENTLY, "Thread started");
                     bRet = true;
                 }
                 catch (Exception ex)
                 {
                     if (Tracer != null)
-                        Tracer.Exception(TRACE_MODULE.TM_COMM, "exception:", ex);
+                        Tracer.Exception(TRACE_MODULE.COMMUNICATION, "exception:", ex);
                 }
             }
             else
             {
                 if (Tracer != null)
-                    Tracer.Trace(TRACE_MODULE.TM_COMM, TRACE_LEVEL.TL_DATA, " OnNewJob: Event will be set");
+                    Tracer.Trace(TRACE_MODULE.COMMUNICATION, TRACE_LEVEL.FREQUENTLY, " OnNewJob: Event will be set");
                 _EventData.Set();
                 bRet = true;
             }
 
             if (Tracer != null)
-                Tracer.Trace(TRACE_MODULE.TM_COMM, TRACE_LEVEL.TL_DATA,
+                Tracer.Trace(TRACE_MODULE.COMMUNICATION, TRACE_LEVEL.FREQUENTLY,
                     String.Format("-OnNewJob: return={0}", bRet));
             return bRet;
         }
@@ -276,8 +276,8 @@ namespace DorbeDor
         public virtual void AbortTransactionJob(CStdDriverChannel Channel)
         {
             // Cycles the FDT state offline then online before aborting the channel's links.
-            FDTStateChangeRequest(CWBaseDefinitions.FDT_STATE.Offline);
-            FDTStateChangeRequest(CWBaseDefinitions.FDT_STATE.Online);
+            FDTStateChangeRequest(CWBaseDefinitions.FDT_STATE.GOINGOFFLINE);
+            FDTStateChangeRequest(CWBaseDefinitions.FDT_STATE.ONLINE);
             
             if (Channel != null)
             {
@@ -313,11 +313,11 @@ namespace DorbeDor
                 else
                 {
                     if (Tracer != null)
-                        Tracer.Trace(TRACE_MODULE.TM_COMM, TRACE_LEVEL.TL_DATA, "JobManagingThreadBody: waiting for signal");
+                        Tracer.Trace(TRACE_MODULE.COMMUNICATION, TRACE_LEVEL.FREQUENTLY, "JobManagingThreadBody: waiting for signal");
                     //新しいジョブが入ったら実行
                     _EventData.WaitOne();              //データのシグナルを待つ
                     if (Tracer != null)
-                        Tracer.Trace(TRACE_MODULE.TM_COMM, TRACE_LEVEL.TL_DATA, "JobManagingThreadBody: waked up");
+                        Tracer.Trace(TRACE_MODULE.COMMUNICATION, TRACE_LEVEL.FREQUENTLY, "JobManagingThreadBody: waked up");
                 }
             } while (!_bRequestToFinishThread);
         }
@@ -326,7 +326,7 @@ namespace DorbeDor
         public virtual void OnJobStatusChange(ICommonJob Job)
         {
             if (Tracer != null)
-                Tracer.Trace(TRACE_MODULE.TM_COMM, TRACE_LEVEL.TL_DATA,
+                Tracer.Trace(TRACE_MODULE.COMMUNICATION, TRACE_LEVEL.FREQUENTLY,
                     String.Format("+OnJobStatusChange: JobId={0}, jobState={1}",
                         Job != null ? Job.ID : "null", Job != null ? Job.JobState.ToString() : "null"));
 
@@ -335,12 +335,12 @@ namespace DorbeDor
             if (Job != null && Job.IsFinished())
             {
                 if (Tracer != null)
-                    Tracer.Trace(TRACE_MODULE.TM_COMM, TRACE_LEVEL.TL_DATA, " OnJobStatusChange: Event will be set");
+                    Tracer.Trace(TRACE_MODULE.COMMUNICATION, TRACE_LEVEL.FREQUENTLY, " OnJobStatusChange: Event will be set");
                 _EventFinish.Set();          //ジョブ完了の通知を立てる
             }
 
             if (Tracer != null)
-                Tracer.Trace(TRACE_MODULE.TM_COMM, TRACE_LEVEL.TL_DATA, "-OnJobStatusChange");
+                Tracer.Trace(TRACE_MODULE.COMMUNICATION, TRACE_LEVEL.FREQUENTLY, "-OnJobStatusChange");
         }
 
         /// <summary>
@@ -436,11 +436,11 @@ namespace DorbeDor
 
             if (base.DTMModule != null && base.DTMModule.BOModule != null )
             {
-                int iVarId = DTMModule.BOModule.GetIdByName(DATASET.Parameter, CStdDriverBO._cstrVarCommunicationLog);
+                int iVarId = DTMModule.BOModule.GetIdByName(DATASET.OFFLINE, CStdDriverBO._cstrVarCommunicationLog);
 
                 // Each call writes the whole value of the log variable with this one message;
                 // nothing is appended here.
-                DTMModule.BOModule.WriteValue(DATASET.Parameter, iVarId, strMsg);
+                DTMModule.BOModule.WriteValue(DATASET.OFFLINE, iVarId, strMsg);
             }
         }
 

@@ -109,7 +109,7 @@ namespace DorbeDor
                     CommModule.DisconnectRequest();
                 }
             }
-            else if (CurrentState == CWBaseDefinitions.FDT_STATE.FDT_STATE_CONNECTED && CommModule != null)
+            else if (CurrentState == CWBaseDefinitions.FDT_STATE.ONLINE && CommModule != null)
             {
                 CommModule.DisconnectRequest();
             }

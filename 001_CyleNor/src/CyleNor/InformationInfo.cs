@@ -192,14 +192,14 @@ namespace CyleNor
             xmlelem.SetAttribute("version", Version);
             xmlelem.SetAttribute("date", datestring);
 
-            // readAccess is "1" only for READONLY.
-            if (Access == DTMACCESS.READONLY || Access == DTMACCESS.READONLY)
+            // readAccess is "1" for READONLY and READWRITE.
+            if (Access == DTMACCESS.READONLY || Access == DTMACCESS.READWRITE)
                 xmlelem.SetAttribute("readAccess", "1");
             else
                 xmlelem.SetAttribute("readAccess", "0");
 
-            // writeAccess is "1" for WRITEONLY and also for READONLY.
-            if (Access == DTMACCESS.WRITEONLY || Access == DTMACCESS.READONLY)
+            // writeAccess is "1" for WRITEONLY and READWRITE.
+            if (Access == DTMACCESS.WRITEONLY || Access == DTMACCESS.READWRITE)
                 xmlelem.SetAttribute("writeAccess", "1");
             else
                 xmlelem.SetAttribute("writeAccess", "0");

@@ -17,7 +17,7 @@ namespace CyleNor
         private string m_FdtMinorVersion;					/* FDT-Minor-Version                */
         private string _DtmName;							/* name of the DTM                  */
         private string _DtmVendor;							/* company name of the vendor of DTM*/
-        private string _DtmTag;								/* String name identifying the DTM */
+        private string _DtmTag = "";						/* String name identifying the DTM */
         private string m_UserDefinedBus						/* get or sets a user defined bus   */
                        = "";                                 
         private bool m_bUseUserBus							/* get or sets, if a user defined   */ 

@@ -10,7 +10,7 @@ namespace MineLinDTM.LiveList
 {
     [Serializable()]
     [ComVisible(false)] 
-    [System.Xml.Serialization.XmlRootAttribute(ElementName="LiveList", Namespace="http://www.dtm-vendor.example/2007/LiveList", IsNullable=false)]
+    [System.Xml.Serialization.XmlRootAttribute(ElementName="LiveList", Namespace="http://schemas.example/2007/LiveList", IsNullable=false)]
     public class LiveList {
         
         /// <summary>

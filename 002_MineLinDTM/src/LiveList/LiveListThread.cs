@@ -436,7 +436,7 @@ namespace MineLinDTM.LiveList
 
 		/// <summary>
 		/// Builds the complete list again from both tables on every call. update true marks the
-		/// write as started, and false marks it as finished.
+		/// list as an update of the one written before, and false as a new list.
 		/// </summary>
 		private void SetLiveList2XML(bool update)
 		{
@@ -511,7 +511,7 @@ namespace MineLinDTM.LiveList
 				ffdevice.UnComplete = true;
 				liveList.DeviceList.Add(ffdevice);
 			}
-			liveList.StatusInformation.Status = update ? Status.LiveListWrite_started : Status.LiveListWrite_finished;
+			liveList.StatusInformation.Status = update ? Status.update : Status.@new;
 			liveList.StatusInformation.UnCompleteDevices = (uint)_UnkonwDeviceList.Count;
 			using (StringWriter textWriter = new StringWriter())
 			{
@@ -521,7 +521,7 @@ namespace MineLinDTM.LiveList
 					// The text is taken before the XmlWriter is disposed, and no Flush is called
 					// at this point.
 					string LiveListString = textWriter.ToString();
-					((CWBaseComm)_ffController.CommModule).DTMModule.BOModule.GetObject(DATASET.Module, 22).Value = LiveListString;
+					((CWBaseComm)_ffController.CommModule).DTMModule.BOModule.GetObject(DATASET.OFFLINE, 22).Value = LiveListString;
 				}
 			}
 		}
