@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using System.Xml;
 using Frame;
 using Jigfdt.COMInterop;
@@ -16,6 +17,19 @@ public class DtmStartTests
 		((UCOMIPersistStreamInit)dtm).InitNew();
 		Assert.True(dtm.Environment(Program.SystemTag, container));
 		Assert.True(dtm.InitNew(Program.DeviceType(dtm)));
+		return dtm;
+	}
+
+	/// <summary>
+	/// A started DTM brought behind the licence check by the test's own call: the user information
+	/// is stored as Config stores it, and the DTM is put into the state a passed check leaves.
+	/// </summary>
+	internal static CFFDriverMain Configured(FrameContainer container)
+	{
+		CFFDriverMain dtm = (CFFDriverMain)Start(container);
+		typeof(CyleNor.CWBaseDTM).GetMethod("HandleIDtm_Config", BindingFlags.Instance | BindingFlags.NonPublic)
+			.Invoke(dtm, new object[] { Program.UserInformation("user", "PlanningEngineer", "project") });
+		Assert.True(dtm.SetState(CWBaseDefinitions.FDT_STATE.CONFIGURED));
 		return dtm;
 	}
 
