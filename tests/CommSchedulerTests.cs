@@ -12,48 +12,11 @@ using Xunit;
 /// </summary>
 public class CommSchedulerTests
 {
-	private class SchedulerComm : CWBaseDeviceComm
-	{
-		public SchedulerComm() : base(false)
-		{
-		}
-
-		protected override bool GetValidationTransactions(ref TransactionQueue TValidation, ref ITransactionCallback TCallback)
-		{
-			return false;
-		}
-
-		protected override void GetUploadTransactions(ref TransactionQueue TUpload, ref ITransactionCallback TCallback)
-		{
-		}
-
-		protected override void GetDownloadTransactions(ref TransactionQueue TDownload, ref ITransactionCallback TCallback)
-		{
-		}
-	}
-
-	private class SchedulerDtm : CWDeviceDTM
-	{
-		public SchedulerDtm(CWBaseComm comm)
-		{
-			InitializeComponents(comm, null);
-		}
-
-		protected override void HandleIDtmInformation_GetInformation(ref InformationInfo DtmInfo)
-		{
-		}
-
-		protected override bool CalculateParameters(ref CyleNor.ParameterInfo ParameterInfo)
-		{
-			return true;
-		}
-	}
-
-	private readonly SchedulerComm _Comm = new SchedulerComm();
+	private readonly ExampleDeviceComm _Comm = new ExampleDeviceComm(false, null);
 
 	public CommSchedulerTests()
 	{
-		SchedulerDtm dtm = new SchedulerDtm(_Comm);
+		ExampleDeviceDtm dtm = new ExampleDeviceDtm(_Comm);
 		typeof(CWBaseDTM).GetMethod("SetState", BindingFlags.NonPublic | BindingFlags.Instance)
 			.Invoke(dtm, new object[] { FDT_STATE.GOINGONLINE });
 	}
