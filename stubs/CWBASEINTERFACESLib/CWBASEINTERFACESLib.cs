@@ -2,8 +2,14 @@
 // Only the members the DTM implements or calls are declared.
 namespace CWBASEINTERFACESLib
 {
+	/// <summary>
+	/// What a GUI container reaches through the DTM: the start and end of the user interface of a
+	/// function, the control given by the ProgId the DTM named for it.
+	/// </summary>
 	public interface ICWGUIConnector
 	{
+		bool StartActiveXModule(int functionId, string invokeId, object ctrlInner);
+		bool CloseActiveXModule(int functionId, string invokeId);
 	}
 
 	public interface ICWGUIConnProvider

@@ -3,11 +3,12 @@
 using System.Resources;
 using System.Runtime.InteropServices;
 using CyleNor;
+using SDKTYPELIBLib;
 
 namespace XPCustomSDK1Manager
 {
 	[ProgId("MineLin.LabelModule")]
-	public class LabelModule : IPacResource
+	public class LabelModule : IPacResource, ISDKLabelModule
 	{
 		private ResourceManager _Labels;
 

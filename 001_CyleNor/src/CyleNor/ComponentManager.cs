@@ -137,6 +137,26 @@ namespace CyleNor
 
 		#endregion
 
+		#region ICWGUIConnector
+
+		/// <summary>
+		/// Hands the control of a function's user interface to the provider handling the function, which
+		/// connects it to the DTM; false when none handles it.
+		/// </summary>
+		public bool StartActiveXModule(int functionId, string invokeId, object ctrlInner)
+		{
+			ICompModuleProvider provider = GetProvider(functionId);
+			return (null != provider) && provider.StartActiveXModule(provider.GetInnerProgID(functionId), functionId, invokeId, ctrlInner);
+		}
+
+		public bool CloseActiveXModule(int functionId, string invokeId)
+		{
+			ICompModuleProvider provider = GetProvider(functionId);
+			return (null != provider) && provider.CloseActiveXModule(functionId, invokeId);
+		}
+
+		#endregion
+
 		#region private helpers
 
 		private ICompModuleProvider GetProvider(int functionId)

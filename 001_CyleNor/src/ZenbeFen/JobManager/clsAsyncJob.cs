@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Windows.Forms;
 
 namespace ZenbeFen.JobManager
 {
@@ -117,8 +118,8 @@ namespace ZenbeFen.JobManager
 		}
 
 		/// <summary>
-		/// Runs the executor; its result sets the finished status. An exception of the executor is
-		/// traced and counts as failure.
+		/// Runs the executor, on the thread of the control it belongs to if it belongs to one; its result
+		/// sets the finished status. An exception of the executor is traced and counts as failure.
 		/// </summary>
 		internal void Execute(bool bSynchronous)
 		{
@@ -126,7 +127,8 @@ namespace ZenbeFen.JobManager
 			ChangeStatus(enumStatus.running);
 			try
 			{
-				bResult = _delExecutor(this, bSynchronous);
+				Control owner = _delExecutor.Target as Control;
+				bResult = (owner != null && owner.InvokeRequired) ? (bool)owner.Invoke(_delExecutor, this, bSynchronous) : _delExecutor(this, bSynchronous);
 			}
 			catch (Exception ex)
 			{
