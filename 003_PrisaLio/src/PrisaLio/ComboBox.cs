@@ -711,12 +711,12 @@ namespace PrisaLio
                                 // First delete all old items and initialize item array
 								Combo.Items.Clear();
 								m_arComboItems = null;
-								m_arComboItems = new CWGenericSDKModule.ComboItem[ arParsedComboItems.GetLength(0) ];
+								m_arComboItems = new ComboItem[ arParsedComboItems.GetLength(0) ];
 							
                                 int iComboIndex = 0;
                                 string strLargestString = "";
                                 // copy new items in the combobox and in the item array (important for the later index event)
-							    foreach(CWGenericSDKModule.ComboItem item in arParsedComboItems)
+							    foreach(ComboItem item in arParsedComboItems)
 							    {
 								    Combo.Items.Add(item.Item);
                                     if( strLargestString.Length < item.Item.Length)
@@ -726,7 +726,7 @@ namespace PrisaLio
 								    // m_arComboItems mirrors Combo.Items one to one, so a list
 								    // index maps straight to an item value when writing and when
 								    // finding a value.
-								    m_arComboItems[iComboIndex++]=new CWGenericSDKModule.ComboItem(item.Item, item.Value);
+								    m_arComboItems[iComboIndex++]=new ComboItem(item.Item, item.Value);
 							    }
 
 

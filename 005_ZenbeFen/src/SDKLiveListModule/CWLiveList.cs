@@ -16,6 +16,7 @@ namespace ZenbeFen.SDKLiveListModule
 	/// <summary>
 	/// LiveList
 	/// </summary>
+	[System.Runtime.InteropServices.ProgId("MineLinDTM.LiveList")]
 	public class CWLiveList : CWGenericSDKModule.CWBaseSDKControl , CWGenericSDKModule.IXPObserverCallback , CWGenericSDKModule.IXPComponent
 	{
 	#region const definitions
@@ -26,7 +27,7 @@ namespace ZenbeFen.SDKLiveListModule
 			NumElements			=	2
 			};
 
-		private const enumSDKAccessType _enMainAccess			= enumSDKAccessType.accessRead;
+		private const enumSDKAccessType _enMainAccess			= enumSDKAccessType.SDKAccessOffline;
 		private const string _cstrLiveListLabel					= "DynamicLivelist(TM)";
 		private const string _cstrLiveListComplete				= "The DynamicLivelist(TM) is up-to-date";
 		private const int _ciTimerInterval						= 100;
@@ -215,7 +216,7 @@ namespace ZenbeFen.SDKLiveListModule
 		protected override void OnInitialized()
 		{
 			this.ObserverLiveList = new CWGenericSDKModule.CWSingleObserver(_enMainAccess, _sLiveListVariable , this , _ciHdlLiveLists, new 
-				enumSDKStdAttributeObserver[1]{enumSDKStdAttributeObserver.attrObserverString} );
+				enumSDKStdAttributeObserver[1]{enumSDKStdAttributeObserver.SDKStdAttributeObserverValue} );
 			
 			ObserverLiveList.Initialize(this.ComponentManager, this.SDKManager, this.SDKLabelModule, this.CurrentLanguageID);
 			this.ComponentManager.AddComponent(_csModuleId, this);
@@ -261,7 +262,7 @@ namespace ZenbeFen.SDKLiveListModule
 				{
 					ZenbeFen.LiveList.Status status = ZenbeFen.LiveList.Status.unkown;
 					// analyze liveList Status
-					XmlSeeker xmlSeeker = new XmlSeeker((string)newValue);
+					CyleNor.XmlSeeker xmlSeeker = new CyleNor.XmlSeeker((string)newValue);
 					XmlNode xmlStatusNode = xmlSeeker.SelectSingleNode("//x:LiveList/x:StatusInformation/x:Status");
 					if(xmlStatusNode != null)
 					{
@@ -557,7 +558,7 @@ namespace ZenbeFen.SDKLiveListModule
 				_updateTimer.Start();
 				clsNewLiveListJob nlJob = (clsNewLiveListJob) job;
 				
-				LiveList newLiveList = GetLiveList(nlJob.LiveList);
+				ZenbeFen.LiveList.LiveList newLiveList = GetLiveList(nlJob.LiveList);
 				_htDeviceUncompleteList.Clear();
 				// The new list is built in a separate table. Whatever remains in _htDeviceLiveList
 				// after removing the reported addresses is exactly the set of devices that
@@ -615,7 +616,7 @@ namespace ZenbeFen.SDKLiveListModule
 			{
 				clsUpdateLiveListJob ulJob = (clsUpdateLiveListJob) job;
 				
-				LiveList updateLiveList = GetLiveList(ulJob.LiveList);
+				ZenbeFen.LiveList.LiveList updateLiveList = GetLiveList(ulJob.LiveList);
 				// The loop walks a copy because entries are removed from _htDeviceUncompleteList
 				// inside it. Only devices that were incomplete are touched; other entries in the
 				// update are ignored.
@@ -696,9 +697,9 @@ namespace ZenbeFen.SDKLiveListModule
 		}
 		#endregion		
 		#region xml deserializer
-		private LiveList GetLiveList(string xmldoc)
+		private ZenbeFen.LiveList.LiveList GetLiveList(string xmldoc)
 		{
-			LiveList newLiveList = null;
+			ZenbeFen.LiveList.LiveList newLiveList = null;
 
 			try
 			{
@@ -706,7 +707,7 @@ namespace ZenbeFen.SDKLiveListModule
 				System.Xml.XmlReader xmlReader = new System.Xml.XmlTextReader(theReader);
 				((System.Xml.XmlTextReader)xmlReader).XmlResolver = null;
 
-				newLiveList = _LiveListXmlSerializer.Deserialize(xmlReader) as LiveList;
+				newLiveList = _LiveListXmlSerializer.Deserialize(xmlReader) as ZenbeFen.LiveList.LiveList;
 			}
 			catch (Exception e) 
 			{

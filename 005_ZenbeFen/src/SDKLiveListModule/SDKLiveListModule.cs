@@ -16,7 +16,7 @@ namespace ZenbeFen.SDKLiveListModule
         #endregion
 
         #region Constructor
-        internal clsNewLiveListJob(string liveList, ZenbeFen.JobManager.delAsyncJobExecute del) : base(ZenbeFen.JobManager.clsAsyncJob.JOB_PRIORITIES.JOB_PRIORITY_ASYNC_NEW, "NewLiveListJob", del)
+        internal clsNewLiveListJob(string liveList, ZenbeFen.JobManager.delAsyncJobExecute del) : base(ZenbeFen.JobManager.clsAsyncJob.enumPriority.high, 0, "NewLiveListJob", del)
         {
             _sLiveList = liveList;
         }
@@ -46,7 +46,7 @@ namespace ZenbeFen.SDKLiveListModule
 
         #region Constructor
         internal clsUpdateLiveListJob(string liveList, ZenbeFen.JobManager.delAsyncJobExecute del) : 
-            base(ZenbeFen.JobManager.clsAsyncJob.JOB_PRIORITIES.JOB_PRIORITY_ASYNC_UPDATE, 
+            base(ZenbeFen.JobManager.clsAsyncJob.enumPriority.normal, 0,
             "UpdateLiveListJob", del)
         {
             _sLiveList = liveList;

@@ -177,7 +177,7 @@ namespace ZenbeFen.AboutBox
         {
             bool bShowImage = false;
             imageBottomRight = null;
-            string sCustomerPath = this.SDKManager.DDInformation.DataPath + "\\HeaderLogo.bmp";
+            string sCustomerPath = Path.Combine(this.SDKManager.DDInformation.DataPath, "HeaderLogo.bmp");
             if (File.Exists(sCustomerPath))
             {
                 // Image.FromFile keeps the file locked while the image is alive.
@@ -191,7 +191,7 @@ namespace ZenbeFen.AboutBox
         {
             bool bShowImage = false;
             imageBottomLeft = null;
-            string sCustomerPath = this.SDKManager.DDInformation.DataPath + "\\HeaderLogo.bmp";
+            string sCustomerPath = Path.Combine(this.SDKManager.DDInformation.DataPath, "HeaderLogo.bmp");
             if (File.Exists(sCustomerPath))
             {
                 imageBottomLeft = Image.FromFile(sCustomerPath);
@@ -205,7 +205,7 @@ namespace ZenbeFen.AboutBox
         {
             bool bShowImage = false;
             imageTop = null;
-            string sCustomerPath = this.SDKManager.DDInformation.DataPath + "\\SplashLogo.bmp";
+            string sCustomerPath = Path.Combine(this.SDKManager.DDInformation.DataPath, "SplashLogo.bmp");
             if (File.Exists(sCustomerPath))
             {
                 imageTop = Image.FromFile(sCustomerPath);
