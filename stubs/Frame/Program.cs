@@ -1,12 +1,15 @@
 // Stand-in for the FDT frame application: a console program that plays the frame's part for one
 // DTM instance. It finds the DTM class by its ProgId (there is no COM here), creates it, hands it
-// the frame's container and runs one command a run on a project file that holds the DTM's data.
+// the frame's container and runs one command a run on a project file that holds the DTM's data. It
+// opens the user interface of a function in a window.
 using System;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Security;
+using System.Windows.Forms;
 using System.Xml;
+using CWBASEINTERFACESLib;
 using Jigfdt.COMInterop;
 using Jigfdt.Fdt100;
 
@@ -17,8 +20,13 @@ namespace Frame
 		public const string DtmProgId = "CWFDTCOMM.FFCOMMDTM";
 		public const string SystemTag = "FFCOMM_1";
 
-		private const string _cstrUsage = "usage: Frame.exe create|info|functions|gui <id>|doc <id>|config [user] [level] [project]|"
+		private const string _cstrUsage = "usage: Frame.exe create|info|functions|gui <id>|open <id>|doc <id>|config [user] [level] [project]|"
 			+ "get-parameters|set-parameters <xml-file>|invoke <id>|channels <project-file>";
+
+		/// <summary>
+		/// The COM servers installed beside the frame: the DTM and the user interfaces it names.
+		/// </summary>
+		private static readonly string[] _astrServers = { "MineLinDTM", "FFGUI", "SDKLiveListModule" };
 
 		public static int Main(string[] args)
 		{
@@ -47,12 +55,15 @@ namespace Frame
 		}
 
 		/// <summary>
-		/// Creates the class of the loaded assemblies (and of MineLinDTM.dll beside the frame)
+		/// Creates the class of the loaded assemblies (and of the COM servers beside the frame)
 		/// whose ProgId attribute names the given ProgId.
 		/// </summary>
 		public static object CreateDtm(string strProgId)
 		{
-			Assembly.Load("MineLinDTM");
+			foreach (string strServer in _astrServers)
+			{
+				Assembly.Load(strServer);
+			}
 			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
 			{
 				foreach (Type type in assembly.GetTypes())
@@ -94,6 +105,36 @@ namespace Frame
 				+ "<FDTFunctionCall func:functionId=\"" + SecurityElement.Escape(strFunctionId) + "\"/></FDT>";
 		}
 
+		/// <summary>
+		/// Opens the user interface of a function as a frame does: the control of the ProgId the DTM
+		/// names for it, shown in a window and connected to the DTM through the DTM's GUI connector;
+		/// closing the window ends it. Null when the DTM names no user interface for the function.
+		/// </summary>
+		public static Form Open(IDtm dtm, string strFunctionId)
+		{
+			string strProgId = ((IDtmActiveXInformation)dtm).GetActiveXProgId(FunctionCall(strFunctionId));
+			if (strProgId == "")
+			{
+				return null;
+			}
+			Control control = (Control)CreateDtm(strProgId);
+			Form form = new Form();
+			form.Text = strProgId;
+			form.AutoSize = true;
+			form.Controls.Add(control);
+			form.Show();
+			ICWGUIConnector connector = ((ICWGUIConnProvider)dtm).GetGuiConnector();
+			int iFunctionId = int.Parse(strFunctionId);
+			string strInvokeId = Guid.NewGuid().ToString();
+			if (!connector.StartActiveXModule(iFunctionId, strInvokeId, control))
+			{
+				form.Dispose();
+				return null;
+			}
+			form.FormClosed += delegate { connector.CloseActiveXModule(iFunctionId, strInvokeId); };
+			return form;
+		}
+
 		private static int Create(IDtm dtm, FrameContainer container, string strProject)
 		{
 			bool bResult = dtm.InitNew(DeviceType(dtm));
@@ -117,6 +158,17 @@ namespace Frame
 				case "gui":
 					Print("GetActiveXProgId", ((IDtmActiveXInformation)dtm).GetActiveXProgId(FunctionCall(strArg)));
 					Print("GetActiveXGuid", ((IDtmActiveXInformation)dtm).GetActiveXGuid(FunctionCall(strArg)));
+					break;
+				case "open":
+					{
+						Form form = Open(dtm, strArg);
+						Print("Open", form != null ? form.Text : "no user interface");
+						if (form == null)
+						{
+							return 1;
+						}
+						Application.Run(form);
+					}
 					break;
 				case "doc":
 					Print("GetDocumentation", ((IDtmDocumentation)dtm).GetDocumentation(FunctionCall(strArg)));
