@@ -295,9 +295,16 @@ namespace MineLinDTM.LiveList
 		private bool ReadOneUnkownDevice(CFFNIFB.nifDeviceInfo_t deviceInfo)
 		{
 			bool bDeviceInfoON = false;
-			ScanDeviceInfo scanDeviceInfo;
+			ScanDeviceInfo scanDeviceInfo = new ScanDeviceInfo();
 			int iError;
-			iError = _ffController.ReadOneUnkownDevice(deviceInfo, out scanDeviceInfo);
+			try // a device that leaves the link while it is read leaves empty buffers behind
+			{
+				iError = _ffController.ReadOneUnkownDevice(deviceInfo, out scanDeviceInfo);
+			}
+			catch
+			{
+				iError = -46;
+			}
 			// Error code -28 is accepted in the same way as success, and the device then counts as
 			// read.
 			if ((iError == 0) || (iError == -28))
