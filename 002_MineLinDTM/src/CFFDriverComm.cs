@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using CWBaseDefinitions;
 using CyleNor;
 using DorbeDor;
+using DorbeDor.Job;
 using ZenbeFen.JobManager;
 
 namespace MineLinDTM
@@ -253,8 +254,10 @@ namespace MineLinDTM
 
 
 		/// <summary>
-		/// Connect, disconnect and scan send their response to the channel here only on Failed or
-		/// Aborted; a Failed job also shows an error box, and each path resets the state to Idle.
+		/// A finished connect, disconnect or transaction is answered to the child through the job
+		/// manager, a finished scan to the frame here. A Failed or Aborted connect, disconnect or scan
+		/// is answered here, a Failed job also shows an error box, and each path resets the state to
+		/// Idle.
 		/// </summary>
 		public override void OnJobStatusChange(ICommonJob Job)
 		{
@@ -268,7 +271,11 @@ namespace MineLinDTM
 
 				if( Job.GetType() == typeof(CStdDriverConnectJob))
 				{
-					if(Job.JobState == enumJobState.FinishedError || Job.JobState == enumJobState.AbortByCallee)
+					if(Job.JobState == enumJobState.FinishedSuccess)
+					{
+						AddJob(new clsConnectJob((CStdDriverConnectJob)Job, new delAsyncJobExecute(StartJob)));
+					}
+					else if(Job.JobState == enumJobState.FinishedError || Job.JobState == enumJobState.AbortByCallee)
 					{
 						//If Failed callback Connectresponse
 						if(Job.Channel != null)
@@ -285,7 +292,11 @@ namespace MineLinDTM
 				}
 				else if( Job.GetType() == typeof(CStdDriverDisconnectJob))
 				{
-					if(Job.JobState == enumJobState.FinishedError || Job.JobState == enumJobState.AbortByCallee)
+					if(Job.JobState == enumJobState.FinishedSuccess)
+					{
+						AddJob(new clsDisconnectJob((CStdDriverDisconnectJob)Job, new delAsyncJobExecute(StartJob)));
+					}
+					else if(Job.JobState == enumJobState.FinishedError || Job.JobState == enumJobState.AbortByCallee)
 					{
 						//If Failed callback DisconnectResponse
 						if(Job.Channel != null)
@@ -324,7 +335,7 @@ namespace MineLinDTM
 						_enCommState = enumCommState.Idle;
 					}
 
-					if(Job.JobState == enumJobState.AbortByCallee)
+					if(Job.JobState == enumJobState.FinishedSuccess || Job.JobState == enumJobState.AbortByCallee)
 					{
 						if(Job.Channel != null)
 						{
@@ -335,7 +346,7 @@ namespace MineLinDTM
 				} 
 				else if( Job.GetType() == typeof(CStdDriverScanJob))
 				{
-					if(Job.JobState == enumJobState.FinishedError || Job.JobState == enumJobState.AbortByCallee)
+					if(Job.JobState == enumJobState.FinishedSuccess || Job.JobState == enumJobState.FinishedError || Job.JobState == enumJobState.AbortByCallee)
 					{
 						//If Failed callback Connectresponse
 						if(Job.Channel != null)
