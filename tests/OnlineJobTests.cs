@@ -12,7 +12,7 @@ using MineLinDTM;
 using Xunit;
 
 /// <summary>A child DTM's callback: records the answers of the channel.</summary>
-class ChildEvents : IFdtCommunicationEvents
+class FFChildEvents : IFdtCommunicationEvents
 {
 	readonly BlockingCollection<string> _Answers = new BlockingCollection<string>();
 
@@ -48,7 +48,7 @@ public class OnlineJobTests : IDisposable
 
 	readonly string _strFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 	readonly StringWriter _Output = new StringWriter();
-	readonly ChildEvents _Child = new ChildEvents();
+	readonly FFChildEvents _Child = new FFChildEvents();
 	CFFDriverMain _Dtm;
 	IFdtCommunication _Channel;
 
