@@ -73,12 +73,12 @@ namespace DorbeDor
 
             if (_JobManagingThread != null)
             {
-                if (_JobManagingThread.IsAlive)
+                // The worker gets a second to leave; only one still alive after that is aborted.
+                if (_JobManagingThread.IsAlive && !_JobManagingThread.Join(1000))
                 {
                     try
                     {
-                        // If the worker is still alive it is aborted; the exception this raises is
-                        // traced and not rethrown.
+                        // The exception the abort raises is traced and not rethrown.
                         _JobManagingThread.Abort();
                     }
                     catch (Exception ex)
