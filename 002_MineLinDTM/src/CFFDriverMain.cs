@@ -325,6 +325,10 @@ namespace MineLinDTM
                 {
                     _strAssemblyPath = _strAssemblyPath.Substring(0, i);
                 }
+                _strHelpfileEnglish = _cstrRegistryEnglishHelpFileValue;
+                _strHelpfileGerman = _cstrRegistryGermanHelpFileValue;
+                _strHelpfileFrench = _cstrRegistryFrenchHelpFileValue;
+                _strHelpfileItalian = _cstrRegistryItalianHelpFileValue;
 
                 _uLicenseManager = new License();
                 _uLicenseManagerBasic = new License();
