@@ -84,6 +84,29 @@ public class DtmStartTests
 		Assert.Equal("1", functions.SelectSingleNode("//x:Function[@functionId='38']/x:Status/@enabled", ns).Value);
 		Assert.Equal("About", functions.SelectSingleNode("//x:Function[@functionId='36']/@label", ns).Value);
 		Assert.Equal("Set device address", functions.SelectSingleNode("//x:Function[@functionId='32']/@label", ns).Value);
+
+		// Documentation exists for Configuration (31) and About (36) only.
+		foreach (string strId in new[] { "31", "36" })
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml(((IDtmDocumentation)dtm).GetDocumentation(Program.FunctionCall(strId)));
+			Assert.Equal("FF CommDTM (FDT1.2)", doc.SelectSingleNode("//x:DocumentVariables/x:DocumentVariable[@fdt:name='DeviceType']/@value", Namespaces(doc)).Value);
+		}
+		Assert.Equal("", ((IDtmDocumentation)dtm).GetDocumentation(Program.FunctionCall("38")));
+	}
+
+	[Fact]
+	public void SetParametersTakesTheNewTagAndRefusesWhatIsNotXml()
+	{
+		IDtmParameter dtm = Configured(new FrameContainer(new StringWriter(), ""));
+		XmlDocument parameters = new XmlDocument();
+		parameters.LoadXml(dtm.GetParameters(""));
+		((XmlElement)parameters.SelectSingleNode("//x:DtmDevice", Namespaces(parameters))).SetAttribute("tag", "x-schema:FDTDataTypesSchema.xml", "FF-NEW");
+		Assert.True(dtm.SetParameters("", parameters.OuterXml));
+
+		parameters.LoadXml(dtm.GetParameters(""));
+		Assert.Equal("FF-NEW", parameters.SelectSingleNode("//x:DtmDevice/@fdt:tag", Namespaces(parameters)).Value);
+		Assert.False(dtm.SetParameters("", "not xml"));
 	}
 
 	[Fact]

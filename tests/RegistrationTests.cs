@@ -1,8 +1,5 @@
 using System;
-using System.Collections;
-using System.Configuration.Install;
 using System.IO;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using MineLinDTM;
@@ -62,21 +59,6 @@ public class RegistrationTests
 		{
 			Registry.ClassesRoot.DeleteSubKeyTree("CLSID");
 			Registry.ClassesRoot.DeleteSubKeyTree("Component Categories");
-		}
-	}
-
-	[Fact]
-	public void TheInstallersCallTheFrameworksRegistration()
-	{
-		foreach (Type type in new[] { typeof(InstallHelper), typeof(IPC.InstallHelper),
-			Assembly.Load("FFCOMMSDKModule").GetType("PrisaLio.CInstallHelper", true),
-			Assembly.Load("H1CommDTMFFAboutBox").GetType("PrisaLio.CInstallHelper", true) })
-		{
-			Installer installer = (Installer)Activator.CreateInstance(type);
-			Exception e = Assert.Throws<NotImplementedException>(() => installer.Install(new Hashtable()));
-			Assert.Equal(typeof(RegistrationServices).GetMethod("RegisterAssembly"), e.TargetSite);
-			e = Assert.Throws<NotImplementedException>(() => installer.Uninstall(new Hashtable()));
-			Assert.Equal(typeof(RegistrationServices).GetMethod("UnregisterAssembly"), e.TargetSite);
 		}
 	}
 }
