@@ -14,7 +14,7 @@ public class FunctionInfoTests
 		protected override bool CalculateFunctions(ref FunctionInfo FuncInfo)
 		{
 			FuncInfo.AddStandardFunction(APPLIDS.CONFIGURATION, "", "", 31, STATUS.ENABLED_OFFLINE, "", "", DATASET.OFFLINE);
-			FuncInfo.AddUserFunction("Live list", "", "", 38, STATUS.ENABLED_ONLINE, FEATURE.HASGUI, "", "", DATASET.OFFLINE);
+			FuncInfo.AddUserFunction("Live list", "", "Devices & \"tags\"", 38, STATUS.ENABLED_ONLINE, FEATURE.HASGUI, "", "", DATASET.OFFLINE);
 			return true;
 		}
 
@@ -61,6 +61,7 @@ public class FunctionInfoTests
 		string xml = dtm.GetFunctions("");
 		Assert.Equal("fdtConfiguration", Value(xml, F31 + "/appId:ApplicationId/@applicationId"));
 		Assert.Equal("Live list", Value(xml, F38 + "/@label"));
+		Assert.Equal("Devices & \"tags\"", Value(xml, F38 + "/@help"));
 		Assert.Equal("1", Value(xml, F38 + "/@hasGUI"));
 		Assert.Equal("1", Value(xml, F31 + "/x:Status/@enabled"));
 		Assert.Equal("0", Value(xml, F38 + "/x:Status/@enabled"));

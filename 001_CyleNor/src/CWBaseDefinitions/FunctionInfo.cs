@@ -139,15 +139,13 @@ namespace CWBaseDefinitions
 							strResourceLabel = DTMModule.Resource.GetResourceLabel("DTMFunctions", _functionId.ToString());
 
 						if(strResourceLabel != null && strResourceLabel.Length > 0)
-							xml += "label=\"" + strResourceLabel + "\" ";
+							xml += "label=\"" + BaseFunctions.XmlEscapeString(strResourceLabel) + "\" ";
 						else
-							xml += "label=\"" + _strLabel + "\" ";
+							xml += "label=\"" + BaseFunctions.XmlEscapeString(_strLabel) + "\" ";
 					}
 
-					// Values are joined into attributes unescaped, so a quote or an ampersand in a
-					// name, help text or label ends up in the XML as is.
-					xml += "fdt:name=\"" + _strFdtName + "\" ";
-					xml += "help=\"" + _strHelp + "\" ";
+					xml += "fdt:name=\"" + BaseFunctions.XmlEscapeString(_strFdtName) + "\" ";
+					xml += "help=\"" + BaseFunctions.XmlEscapeString(_strHelp) + "\" ";
 					xml += "functionId=\"" + _functionId + "\" ";
 
 					// A user function with FEATURE.NOTHING gets no hasGUI, printable or resizable
@@ -611,10 +609,10 @@ namespace CWBaseDefinitions
 			string xml;
 
 			if(!_bStandardFunction)
-				xml = "<Functions label=\"" + _strLabel + "\" fdt:name=\"" + _strFdtName + "\" help=\"" + _strHelp + "\">";
+				xml = "<Functions label=\"" + BaseFunctions.XmlEscapeString(_strLabel) + "\" fdt:name=\"" + BaseFunctions.XmlEscapeString(_strFdtName) + "\" help=\"" + BaseFunctions.XmlEscapeString(_strHelp) + "\">";
 			else
 			{
-				xml = "<StandardFunctions fdt:name=\"" + _strFdtName + "\" help=\"" + _strHelp + "\">";
+				xml = "<StandardFunctions fdt:name=\"" + BaseFunctions.XmlEscapeString(_strFdtName) + "\" help=\"" + BaseFunctions.XmlEscapeString(_strHelp) + "\">";
 				xml += GetApplicationElement(_ApplId);
 				xml += GetStatusElement(_enStatus, bHasCommmunication);
 			}
@@ -657,8 +655,7 @@ namespace CWBaseDefinitions
 					xml += "fdtAdjustSetValue";
 					break;
 				case APPLIDS.ASSETMANAGEMENT:
-					// ASSETMANAGEMENT maps to "fdtAuditTrail" here.
-					xml += "fdtAuditTrail";
+					xml += "fdtAssetManagement";
 					break;
 				case APPLIDS.CONFIGURATION:
 					xml += "fdtConfiguration";
