@@ -40,6 +40,8 @@ public class TracerTests
 			dtm.Tracer.Trace(TRACE_MODULE.SDK, TRACE_LEVEL.ALWAYS, "SDK at 1");
 			dtm.Tracer.Error(TRACE_MODULE.SDK | TRACE_MODULE.DTM1, TRACE_LEVEL.ALWAYS, "SDK or DTM1 error");
 			dtm.Tracer.Exception(TRACE_MODULE.SDK, new InvalidOperationException("at any level"));
+			dtm.Tracer.Assert(true, "assertion that holds");
+			dtm.Tracer.Assert(false, "assertion that fails");
 
 			// The file name carries the tracer's number, as its lines do.
 			string strFile = Assert.Single(Directory.GetFiles(strLog, "trace*.log"));
@@ -56,6 +58,8 @@ public class TracerTests
 			}
 			Assert.DoesNotContain("DTM1 at 4", strText);
 			Assert.DoesNotContain("SDK at 1", strText);
+			Assert.Contains("assertion that fails", strText);
+			Assert.DoesNotContain("assertion that holds", strText);
 			// Environment traces the system tag for FDT at level 3; FDT is off.
 			Assert.DoesNotContain(strPrefix + Program.SystemTag, strText);
 		}

@@ -85,11 +85,11 @@ namespace CyleNor
                         {
                             string strFileName = xmlNode.InnerText;
 
-                            // Check for extension marker in filename
-                            int iPos = strFileName.IndexOf(".");
+                            // Check for extension marker in filename, after the last folder
+                            int iPos = strFileName.IndexOf(".", strFileName.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
 
-                            // Only the first dot counts, so "trace.v1.log" with instance 3 becomes
-                            // "trace03.v1.log".
+                            // Only the first dot of the file name counts, so "trace.v1.log" with
+                            // instance 3 becomes "trace03.v1.log".
                             if (iPos >= 0)
                             {
                                 string strName = strFileName.Substring(0, iPos);
@@ -337,10 +337,13 @@ namespace CyleNor
         }
 
         /// <summary>
-        /// The message is written whether bCheck is true or false; the flag is not tested.
+        /// The message is written only when bCheck is false.
         /// </summary>
         public void Assert(bool bCheck, string strMessage)
         {
+            if (bCheck)
+                return;
+
             // Get stack frame of the calling method using current stack frame
             StackFrame StFrame = new StackFrame(1);
             System.Reflection.MethodBase MBase = StFrame.GetMethod();
@@ -385,8 +388,8 @@ namespace CyleNor
             {
                 try
                 {
-                    // This marker stays at the start of the text even when parameters follow.
-                    strValues = "[NoParameters]";
+                    // The marker stands alone for a method without parameters.
+                    strValues = (objValues.Length == 0) ? "[NoParameters]" : "";
                     for (int i = 0; i < objValues.Length; i++)
                         strValues += "[" + objParameters[i].Name + ":" + objValues[i].ToString() + "] ";
                 }
