@@ -35,6 +35,12 @@ public class ConverterTests
 		Assert.True(hart.ConvertIFdtCommunicationEvent_OnTransactionResponse(info));
 		Assert.Equal(COMMUNICATION_ERROR.TIMEOUT, info.CommError);
 		Assert.Empty(info.DataResponse);
+
+		// A child connected through a HART channel reads its reference from the answer.
+		BaseConnectInfo connect = new BaseConnectInfo(null, "c1", "");
+		string strCommRef = "";
+		Assert.True(hart.ConvertIFdtCommunicationEvent_OnConnectResponse(hart.ConvertConnectResponse(true, connect), ref strCommRef));
+		Assert.Equal(connect.CommRef, strCommRef);
 	}
 
 	[Fact]
@@ -58,6 +64,7 @@ public class ConverterTests
 		Assert.Contains("FDTProfibusDPV1CommunicationSchema.xml", read.FieldbusFrameResponse);
 		Assert.True(dpv1.ConvertIFdtCommunicationEvent_OnTransactionResponse(read));
 		Assert.Equal(COMMUNICATION_ERROR.NO_CONNECTION, read.CommError);
+		Assert.Contains("FDTProfibusDPV1CommunicationSchema.xml", dpv1.ConvertConnectResponse(false, null));
 	}
 
 	[Fact]

@@ -48,7 +48,7 @@ namespace CyleNor
 			if (bResult == false)
 			{
 				strConnectResponse = "<?xml version=\"1.0\"?>\r\n" + 
-					"<FDT xmlns=\"x-schema:FDTHARTCommunicationSchema.xml\" xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\">\r\n";
+					_strXMLProfibusDPV1CommunicationSchema + "\r\n";
 
 				strConnectResponse += "<fdt:CommunicationError communicationError=\"noConnection\" tag=\"\"/>";
 				strConnectResponse += "</FDT>";

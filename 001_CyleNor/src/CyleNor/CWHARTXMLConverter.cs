@@ -76,11 +76,15 @@ namespace CyleNor
         }
 
         /// <summary>
-        /// bResult and CInfo are not read. The result is always a noConnection communication error
-        /// with an empty tag.
+        /// A successful connect gives a ConnectResponse with the default tag and CInfo's
+        /// communication reference; a failed one a noConnection communication error with an empty
+        /// tag.
         /// </summary>
         public override string ConvertConnectResponse(bool bResult, BaseConnectInfo CInfo)
         {
+            if (bResult)
+                return BuildHARTConnectResponseFrame(_strHARTDefaultTag, _strHARTDefaultPreambleCount, _strHARTDefaultPrimaryMaster, CInfo.CommRef, null, null);
+
             string sResult = "<?xml version=\"1.0\"?>\r\n" + _strXMLHARTCommunicationSchema + "\r\n";
             sResult += @"<fdt:CommunicationError communicationError=""noConnection"" tag=""""/>";
             sResult += @"</FDT>";
