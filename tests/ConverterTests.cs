@@ -94,5 +94,16 @@ public class ConverterTests
 		Assert.True(modbus.ConvertFailedTransactionResponse(info, COMMUNICATION_ERROR.BUSY));
 		Assert.Equal("<?xml version=\"1.0\"?>" + Modbus + "<fdt:CommunicationError communicationError=\"busy\" tag=\"\"/></FDT>",
 			info.FieldbusFrameResponse);
+		Assert.StartsWith("<?xml version=\"1.0\"?>" + Modbus + "<DisconnectRequest ", modbus.DisconnectRequest());
+
+		// A diagnostic request passed on, then answered under the requester's connection.
+		ModBusTransactionInfo diag = (ModBusTransactionInfo)modbus.ConvertTransactionRequest(null, "m2", Modbus
+			+ "<DiagnosticRequest communicationReference=\"K1\" modbusAddress=\"5\" modbusSubFunction=\"4\"/></FDT>");
+		Assert.True(modbus.ConvertTransactionRequest(diag));
+		Assert.Contains("<DiagnosticRequest communicationReference=\"C1\" modbusAddress=\"5\" modbusSubFunction=\"4\" >", diag.FieldbusFrameRequest);
+		diag.DataResponse = new byte[] { 0, 4 };
+		Assert.True(modbus.ConvertTransactionResponse(diag));
+		Assert.Contains("<DiagnosticResponse communicationReference=\"K1\" modbusAddress=\"5\" modbusSubFunction=\"4\" >"
+			+ "<fdt:CommunicationData byteArray=\"0004\"/>", diag.FieldbusFrameResponse);
 	}
 }

@@ -55,9 +55,7 @@ namespace CyleNor
         public override string DisconnectRequest()
         {
             string xmlRequest = "<?xml version=\"1.0\"?>";
-            // This request declares the HART communication schema namespace, while every other
-            // message in this class uses the Modbus schema.
-            xmlRequest += "<FDT xmlns=\"x-schema:FDTHARTCommunicationSchema.xml\" xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\">";
+            xmlRequest += "<FDT xmlns=\"x-schema:FDTModBusCommunicationSchema.xml\" xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\">";
             // The disconnect is keyed only by the communication reference held by CommModule, so
             // that reference must still be set when this is called.
             xmlRequest += "<DisconnectRequest communicationReference=\"" + CommModule.CommunicationReference + "\"/>";
@@ -194,6 +192,11 @@ namespace CyleNor
                 commandType = MODBUS_COMMAND.ENCAPSULATED_INTERFACE_TRANSPORT;
                 strRequestTag = "x:EncapsulatedInterfaceTransportRequest";
             }
+            else if ((FDTNode = FDTDoc.SelectSingleNode("//x:FDT/x:DiagnosticRequest")) != null)
+            {
+                commandType = MODBUS_COMMAND.DIAGNOSTIC;
+                strRequestTag = "x:DiagnosticRequest";
+            }
             else if ((FDTNode = FDTDoc.SelectSingleNode("//x:FDT/x:UserDefinedRequest")) != null)
             {
                 commandType = MODBUS_COMMAND.USER_DEFINED;
@@ -293,7 +296,7 @@ namespace CyleNor
         {
             bool bReturn = false;
 
-            if (TInfo.FieldbusFrameRequest.Length == 0)
+            if (TInfo.FieldbusFrameResponse.Length == 0)
             {
                 ModBusTransactionInfo MInfo = (ModBusTransactionInfo)TInfo;
                 switch (MInfo.ModbusCommandType)
