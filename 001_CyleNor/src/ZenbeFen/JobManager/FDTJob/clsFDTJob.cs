@@ -344,8 +344,8 @@ namespace ZenbeFen.JobManager.FDTJob
 
 
   /// <summary>
-  /// Job type ID 5 is shared with clsFDTJobOnPreparedToReleaseCommunication; the job is tagged
-  /// FDTJobTriggerShutDown rather than a release enum value.
+  /// Job type ID 5 is shared with clsFDTJobOnPreparedToReleaseCommunication, so only
+  /// JobIdentifier separates the two.
   /// </summary>
   public
   class clsFDTJobPrepareToReleaseCommunication
@@ -354,7 +354,7 @@ namespace ZenbeFen.JobManager.FDTJob
 
     internal
     clsFDTJobPrepareToReleaseCommunication(string strJobTypeDescription, delAsyncJobExecute delExecutor)
-      : base(5, strJobTypeDescription, delExecutor, clsFDTJob.enumJob.FDTJobTriggerShutDown)
+      : base(5, strJobTypeDescription, delExecutor, clsFDTJob.enumJob.FDTJobPrepareToReleaseCommunication)
     {
     }//clsFDTJobPrepareToReleaseCommunication
 
