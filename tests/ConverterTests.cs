@@ -35,6 +35,12 @@ public class ConverterTests
 		Assert.True(hart.ConvertIFdtCommunicationEvent_OnTransactionResponse(info));
 		Assert.Equal(COMMUNICATION_ERROR.TIMEOUT, info.CommError);
 		Assert.Empty(info.DataResponse);
+
+		// A child connected through a HART channel reads its reference from the answer.
+		BaseConnectInfo connect = new BaseConnectInfo(null, "c1", "");
+		string strCommRef = "";
+		Assert.True(hart.ConvertIFdtCommunicationEvent_OnConnectResponse(hart.ConvertConnectResponse(true, connect), ref strCommRef));
+		Assert.Equal(connect.CommRef, strCommRef);
 	}
 
 	[Fact]
@@ -58,6 +64,7 @@ public class ConverterTests
 		Assert.Contains("FDTProfibusDPV1CommunicationSchema.xml", read.FieldbusFrameResponse);
 		Assert.True(dpv1.ConvertIFdtCommunicationEvent_OnTransactionResponse(read));
 		Assert.Equal(COMMUNICATION_ERROR.NO_CONNECTION, read.CommError);
+		Assert.Contains("FDTProfibusDPV1CommunicationSchema.xml", dpv1.ConvertConnectResponse(false, null));
 	}
 
 	[Fact]
@@ -87,5 +94,16 @@ public class ConverterTests
 		Assert.True(modbus.ConvertFailedTransactionResponse(info, COMMUNICATION_ERROR.BUSY));
 		Assert.Equal("<?xml version=\"1.0\"?>" + Modbus + "<fdt:CommunicationError communicationError=\"busy\" tag=\"\"/></FDT>",
 			info.FieldbusFrameResponse);
+		Assert.StartsWith("<?xml version=\"1.0\"?>" + Modbus + "<DisconnectRequest ", modbus.DisconnectRequest());
+
+		// A diagnostic request passed on, then answered under the requester's connection.
+		ModBusTransactionInfo diag = (ModBusTransactionInfo)modbus.ConvertTransactionRequest(null, "m2", Modbus
+			+ "<DiagnosticRequest communicationReference=\"K1\" modbusAddress=\"5\" modbusSubFunction=\"4\"/></FDT>");
+		Assert.True(modbus.ConvertTransactionRequest(diag));
+		Assert.Contains("<DiagnosticRequest communicationReference=\"C1\" modbusAddress=\"5\" modbusSubFunction=\"4\" >", diag.FieldbusFrameRequest);
+		diag.DataResponse = new byte[] { 0, 4 };
+		Assert.True(modbus.ConvertTransactionResponse(diag));
+		Assert.Contains("<DiagnosticResponse communicationReference=\"K1\" modbusAddress=\"5\" modbusSubFunction=\"4\" >"
+			+ "<fdt:CommunicationData byteArray=\"0004\"/>", diag.FieldbusFrameResponse);
 	}
 }
