@@ -123,6 +123,12 @@ public class OnlineJobTests : IDisposable
 			+ strIndex + "\"/></fms:AccessSpecificationVar>" + strMore + "</fms:FmsReadRequest>";
 	}
 
+	static string GetOd(string strCommRef, string strIndex)
+	{
+		return "<fms:FmsGetOdRequest fftypes:communicationReference=\"" + strCommRef + "\" allAttributes=\"0\" startFlag=\"0\">"
+			+ "<fms:AccessSpecificationOd><fftypes:Index fdt:index=\"" + strIndex + "\"/></fms:AccessSpecificationOd></fms:FmsGetOdRequest>";
+	}
+
 	static string SmIdentify(string strCommRef, string strNode)
 	{
 		return "<SmIdentifyRequest fftypes:communicationReference=\"" + strCommRef + "\"><fftypes:DataLinkAddress linkId=\"0\" nodeId=\""
@@ -225,9 +231,8 @@ public class OnlineJobTests : IDisposable
 			+ "<fdt:CommunicationData byteArray=\"1234\"/></fms:FmsWriteRequest>"));
 		Assert.Contains("byteArray=\"1234\"", Transaction(Read(strFmsRef, "1001", "")));
 		Assert.Contains("byteArray=\"08\"", Transaction(Read(strFmsRef, "1005", "<fftypes:SubIndex subIndex=\"1\"/>")));
-		strAnswer = Transaction("<fms:FmsGetOdRequest fftypes:communicationReference=\"" + strFmsRef + "\" allAttributes=\"0\" startFlag=\"0\">"
-			+ "<fms:AccessSpecificationOd><fftypes:Index fdt:index=\"1001\"/></fms:AccessSpecificationOd></fms:FmsGetOdRequest>");
-		Assert.Contains("<fms:FmsGetOdResponse fftypes:communicationReference=\"" + strFmsRef + "\"", strAnswer);
+		strAnswer = Transaction(GetOd(strFmsRef, "1001"));
+		Assert.Contains("<fms:FmsGetOdResponse fftypes:communicationReference=\"" + strFmsRef + "\" moreFollows=\"0\" numberOfObjectDescriptions=\"1\"", strAnswer);
 		Assert.Contains("byteArray=\"03E9\"", strAnswer);
 
 		Assert.Contains("responseType=\"FmsAbort\"", Transaction("<fms:FmsAbortRequest fftypes:communicationReference=\"" + strFmsRef + "\"/>"));
@@ -247,6 +252,11 @@ public class OnlineJobTests : IDisposable
 		CFFErrorCodeMapping.MappedCommDTM mapped = CFFErrorCodeMapping.ToErrorClassAndCode(-2);
 		Assert.Contains(string.Format("<fms:ErrorInfo errorClass=\"{0}\" errorCode=\"{1}\" additionalCode=\"{2}\" additionalDescription=\"{3}\">",
 			mapped.errorClass, mapped.errorCode, mapped.additionalCode, CFFErrorCodeMapping.nifStatusToString(-2)), strAnswer);
+
+		// An object without a description.
+		strAnswer = Transaction(GetOd(strFmsRef, "9999"));
+		Assert.Contains("<fms:FmsServiceError fftypes:communicationReference=\"" + strFmsRef + "\">", strAnswer);
+		Assert.DoesNotContain("FmsGetOdResponse", strAnswer);
 
 		// A PD tag that is not on the link, a node address without a device.
 		strAnswer = Transaction(Initiate(strCommRef, "XX-999"));

@@ -492,12 +492,22 @@ namespace MineLinDTM
 				
 					case CFFProtocolGenerator.FF_TRANSACTION_TYPE.FMS_GETOD:
 						{
-							XMLResponse = _cstrFFFDTStartTag + 
-								"<fms:FmsGetOdResponse fftypes:communicationReference=\"" + Job.ContextInfo.CommRef + "\" " +
-                                    "moreFollows=\"1\" numberOfObjectDescriptions=\"5\" " +
-								"><fdt:CommunicationData byteArray=\"" + 
-								BaseFunctions.ConvertByteArrayToString(Job.DataResponse) +
-								"\" /></fms:FmsGetOdResponse>" + "</FDT>";
+							// The controller reads the one description of the requested index.
+							if (Job.ErrorCode == 0)
+							{
+								XMLResponse = _cstrFFFDTStartTag + 
+									"<fms:FmsGetOdResponse fftypes:communicationReference=\"" + Job.ContextInfo.CommRef + "\" " +
+                                        "moreFollows=\"0\" numberOfObjectDescriptions=\"1\" " +
+									"><fdt:CommunicationData byteArray=\"" + 
+									BaseFunctions.ConvertByteArrayToString(Job.DataResponse) +
+									"\" /></fms:FmsGetOdResponse>" + "</FDT>";
+							}
+							else
+							{
+								XMLResponse = _cstrFFFDTStartTag + "<fms:FmsServiceError fftypes:communicationReference=\"" + Job.ContextInfo.CommRef + "\">" +
+									" <fms:CommonErrorType>" + GenerateErrorInfoXml(Job.ErrorCode) + "</fms:CommonErrorType>" + 
+									"</fms:FmsServiceError>" + "</FDT>";
+							}
 							// The reply above must be built first, because it echoes the request's
 							// communication reference. After that, the job context is switched to
 							// the connection's reference that the generator holds.
