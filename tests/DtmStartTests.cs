@@ -116,6 +116,8 @@ public class DtmStartTests
 		Assert.Equal(new[] { 8, 0, 1 }, new[] { mapped.errorClass, mapped.errorCode, mapped.additionalCode });
 		mapped = CFFErrorCodeMapping.ToErrorClassAndCode(0);
 		Assert.Equal(new[] { 0, 0, 0 }, new[] { mapped.errorClass, mapped.errorCode, mapped.additionalCode });
+		mapped = CFFErrorCodeMapping.ToErrorClassAndCode(-1);
+		Assert.Equal(new[] { 8, 0, 0 }, new[] { mapped.errorClass, mapped.errorCode, mapped.additionalCode });
 		mapped = CFFErrorCodeMapping.ToErrorClassAndCode(-1000);
 		Assert.Equal(new[] { 8, 0, 0 }, new[] { mapped.errorClass, mapped.errorCode, mapped.additionalCode });
 	}

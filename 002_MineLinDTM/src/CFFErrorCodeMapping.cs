@@ -34,11 +34,8 @@ namespace MineLinDTM
                     result.errorClass = 0;
                     result.errorCode = 0;
                     break;
-                // -1 maps to class 0, code 0, the same triple as success, so a caller that checks
-                // only the mapped result cannot tell it apart from 0; nifStatusToString still
-                // gives it its own text.
                 case -1:
-                    result.errorClass = 0;
+                    result.errorClass = 8;
                     result.errorCode = 0;
                     break;
                 case -2:
