@@ -306,6 +306,8 @@ public class OnlineJobTests : IDisposable
 	[Fact]
 	public void ScanAnswersTheFrameWithTheDevicesOnTheLink()
 	{
+		// A device whose resource block holds no identification objects.
+		File.WriteAllText(_strFile, Link + Second + "device 22 LT-103 ID-LT 0\nvfd FBAP\nblock RB-LT 4 1000\n");
 		Online();
 		Assert.True(((IFdtChannelSubTopology)_Channel).ScanRequest("scan"));
 		string strPrefix = "OnScanResponse: scan | ";
@@ -319,8 +321,10 @@ public class OnlineJobTests : IDisposable
 		ns.AddNamespace("fftypes", "x-schema:FdtFFDataTypesSchema.xml");
 		ns.AddNamespace("ffdevice", "x-schema:DtmFFSchema.xml");
 
-		// The host's own entry is no device of the link.
-		Assert.Equal(2, scan.SelectNodes("/x:TopologyScan/ffdevice:FoundationFieldbusH1Device", ns).Count);
+		// The host's own entry is no device of the link; the device without identification has no VFD entry.
+		Assert.Equal(3, scan.SelectNodes("/x:TopologyScan/ffdevice:FoundationFieldbusH1Device", ns).Count);
+		Assert.Null(scan.SelectSingleNode("//ffdevice:FoundationFieldbusH1Device[@fdt:tag='LT-103']/fftypes:VfdIdentification", ns));
+		Assert.DoesNotContain("UserDialog", _Output.ToString());
 		XmlElement device = (XmlElement)scan.SelectSingleNode("//ffdevice:FoundationFieldbusH1Device[@fdt:tag='TT-102']", ns);
 		Assert.Equal("ID-TT", device.GetAttribute("devID", "x-schema:FdtFFDataTypesSchema.xml"));
 		Assert.Equal("21", device.SelectSingleNode("fftypes:DataLinkAddress/@nodeId", ns).Value);

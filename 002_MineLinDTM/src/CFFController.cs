@@ -616,9 +616,9 @@ namespace MineLinDTM
                     CFFNIFB.nifBlockInfo_t[] blockInfoNI;
                     int niBlockId;
                     byte[] tmpBytes;
-                    // A failure to open a VFD or read its block list stops the loop, but errorCode
-                    // is reset to 0 afterwards, so the device is still reported with the VFDs
-                    // gathered so far.
+                    // A failure to open a VFD or its resource block, or to read its block list or
+                    // identification, stops the loop, but errorCode is reset to 0 afterwards, so
+                    // the device is still reported with the VFDs gathered so far.
                     foreach (CFFNIFB.nifVFDInfo_t vfdInfo in vfdList)
                     {
                         //get the block info of the vfd
@@ -640,28 +640,47 @@ namespace MineLinDTM
                             LiveList.vfdIdentification vfdIdentif = new LiveList.vfdIdentification();
                             //identify the Device
                             errorCode = CFFNIFB.nifOpenBlock(niVfdDevId, blockInfoNI[0].fbTag, out niBlockId);
-                            //get the devtype
-                            CFFNIFB.nifReadObject(niBlockId, _cstrDevTypeDDName, out tmpBytes);
-                            // The values arrive most significant byte first; reversing them on a
-                            // little-endian host lets BitConverter read them, e.g. bytes 00 01
-                            // become 01 00 and read as 1.
-                            SetByteOrder(ref tmpBytes);
-                            vfdIdentif.devType = BitConverter.ToUInt16(tmpBytes, 0);
-                            //get the device rev
-                            CFFNIFB.nifReadObject(niBlockId, _cstrDevRefDDName, out tmpBytes);
-                            // DEV_REV and DD_REV are single-byte values, so only the first byte is
-                            // used and no reordering is needed.
-                            vfdIdentif.deviceRevision = tmpBytes[0];
-                            //get the ddRev
-                            CFFNIFB.nifReadObject(niBlockId, _cstrDDRefDDName, out tmpBytes);
-                            vfdIdentif.ddRevision = tmpBytes[0];
-                            //get the ManufId
-                            CFFNIFB.nifReadObject(niBlockId, _cstrManufacIdDDName, out tmpBytes);
-                            SetByteOrder(ref tmpBytes);
-                            vfdIdentif.manufacturerId = BitConverter.ToUInt32(tmpBytes, 0);
+                            if (errorCode != 0)
+                            {
+                                CFFNIFB.nifClose(niVfdDevId);
+                                break;
+                            }
+                            // Any failed read leaves errorCode non-zero; a value shorter than its
+                            // type throws.
+                            try
+                            {
+                                //get the devtype
+                                errorCode = CFFNIFB.nifReadObject(niBlockId, _cstrDevTypeDDName, out tmpBytes);
+                                // The values arrive most significant byte first; reversing them on a
+                                // little-endian host lets BitConverter read them, e.g. bytes 00 01
+                                // become 01 00 and read as 1.
+                                SetByteOrder(ref tmpBytes);
+                                vfdIdentif.devType = BitConverter.ToUInt16(tmpBytes, 0);
+                                //get the device rev
+                                errorCode |= CFFNIFB.nifReadObject(niBlockId, _cstrDevRefDDName, out tmpBytes);
+                                // DEV_REV and DD_REV are single-byte values, so only the first byte is
+                                // used and no reordering is needed.
+                                vfdIdentif.deviceRevision = tmpBytes[0];
+                                //get the ddRev
+                                errorCode |= CFFNIFB.nifReadObject(niBlockId, _cstrDDRefDDName, out tmpBytes);
+                                vfdIdentif.ddRevision = tmpBytes[0];
+                                //get the ManufId
+                                errorCode |= CFFNIFB.nifReadObject(niBlockId, _cstrManufacIdDDName, out tmpBytes);
+                                SetByteOrder(ref tmpBytes);
+                                vfdIdentif.manufacturerId = BitConverter.ToUInt32(tmpBytes, 0);
+                            }
+                            catch
+                            {
+                                errorCode = -47;
+                            }
                             vfdIdentif.nodeId = deviceInfoNI.nodeAddress;
                             vfdIdentif.vfdTag = vfdInfo.vfdTag;
                             CFFNIFB.nifClose(niBlockId);
+                            if (errorCode != 0)
+                            {
+                                CFFNIFB.nifClose(niVfdDevId);
+                                break;
+                            }
                             scanDeviceInfo.vfdIdentifications.Add(vfdIdentif);
                         }
                         CFFNIFB.nifClose(niVfdDevId);
