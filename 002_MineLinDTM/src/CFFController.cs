@@ -471,12 +471,12 @@ namespace MineLinDTM
 		{
             try // for safety, even if we get no error it could occur
             {
-                // The link is closed before the session that owns it. On an exception the
-                // descriptor is cleared; after a normal close it keeps its value and is closed
-                // again on the next open.
+                // The link is closed before the session that owns it; the descriptor is cleared
+                // after the close and on an exception.
                 if (_iLinkDescriptor != 0)
                 {
                     CFFNIFB.nifClose(_iLinkDescriptor);
+                    _iLinkDescriptor = 0;
                 }
             }
             catch
@@ -489,6 +489,7 @@ namespace MineLinDTM
                 if (_iSessionDescriptor != 0)
                 {
                     CFFNIFB.nifClose(_iSessionDescriptor);
+                    _iSessionDescriptor = 0;
                 }
             }
             catch
