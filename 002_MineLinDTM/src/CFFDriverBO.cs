@@ -301,14 +301,14 @@ namespace MineLinDTM
             StringBuilder deviceList = new StringBuilder();
             deviceList.Append(_cstrDefaultDeviceList);
             
-            AddDeviceList2XML(deviceList,true);
+            AddDeviceList2XML(deviceList,true,0);
 
             // Reattach only after the default list is in place, so later selections by the user
             // are handled again.
             GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.ActualDTM).AddValueDelegate(new ValueChanged(this.OnActualDTMChanged));
         }
 
-        private void AddDeviceList2XML(StringBuilder deviceList, bool bSetInitialValue )
+        private void AddDeviceList2XML(StringBuilder deviceList, bool bSetInitialValue, byte byInitialValue )
         {
             StringBuilder buffer = new StringBuilder();
             // The same enumeration entries are written into both the English and German language
@@ -322,7 +322,7 @@ namespace MineLinDTM
             this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceDefinition).Value = buffer.ToString();
             if (bSetInitialValue)
             {
-                this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.ActualDTM).Value = ((byte)0);
+                this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.ActualDTM).Value = byInitialValue;
             }
             else
             {
@@ -340,8 +340,13 @@ namespace MineLinDTM
             IEnumerator enumerator = ((CFFDriverChannel)DTMModule.Channel("FFH1")).DTMSystemTags.GetEnumerator();
             StringBuilder deviceList = new StringBuilder();
             int nCountIndex = 0;
+            // An entry's value is its child's index in the system tag list, the index the
+            // selection handlers read; the first entry is the initial selection.
+            int nSystemTagIndex = -1;
+            byte byFirstValue = 0;
             while (enumerator.MoveNext())
             {
+                nSystemTagIndex++;
                 String strSystemTag = enumerator.Current as String;
                 //Get Child DTM
                 IDtmParameter chilDTM = DTMModule.Topology.GetDtmForSystemTag(strSystemTag) as IDtmParameter;
@@ -361,7 +366,9 @@ namespace MineLinDTM
                             if (strSlaveAddress == null)
                                 strSlaveAddress = parameter.SlaveAddress;
                             // Add new enumeration item
-                            deviceList.Append(@"<ENUM INDEX="""+ nCountIndex +@""" VALUE="""+ nCountIndex +@""">" + strSlaveAddress.PadLeft(3) + " " + strFDTTag + @"</ENUM>");
+                            deviceList.Append(@"<ENUM INDEX="""+ nCountIndex +@""" VALUE="""+ nSystemTagIndex +@""">" + strSlaveAddress.PadLeft(3) + " " + strFDTTag + @"</ENUM>");
+                            if (nCountIndex == 0)
+                                byFirstValue = (byte)nSystemTagIndex;
                             // Children whose parameters fail validation or throw are not counted,
                             // so they get no list entry.
                             nCountIndex++;
@@ -379,7 +386,7 @@ namespace MineLinDTM
             // With no valid child, DeviceDefinition is left as it was, for example the "No Device"
             // default set by SetDefaultValue.
             if (nCountIndex > 0)
-                AddDeviceList2XML(deviceList, bSetInitialValue);  
+                AddDeviceList2XML(deviceList, bSetInitialValue, byFirstValue);  
         }
 
         /// <summary>
