@@ -405,6 +405,7 @@ namespace MineLinDTM
                 {
                     strFilePath = (String)objValue;
                 }
+                niKey.Close();
             }
             return strFilePath;
         }
@@ -412,7 +413,7 @@ namespace MineLinDTM
         private void SetInterfaceConfiguration()
         {
             int iVersion = 0;
-            int iSession;
+            int iSession = 0;
             CFFNIFB.nifInterfaceInfo_t[] lpInterfaceInfo = null;
             StringBuilder serializedInterface = new StringBuilder();
 
@@ -432,11 +433,12 @@ namespace MineLinDTM
                             // The stored path is joined directly to the relative executable name,
                             // so the registry value must end with a separator.
                             ProcessStartInfo processInfo = new ProcessStartInfo(_cstrNIPath + _cstrNIApplicationName);
-                            processInfo.RedirectStandardError = true;
+                            processInfo.RedirectStandardError = false;
                             processInfo.UseShellExecute = false;
                             Process CMProcess = new Process();
                             CMProcess.StartInfo = processInfo;
                             CMProcess.Start();
+                            CMProcess.Close();
                             // Give the communication manager 5000 ms to come up before the first
                             // retry. The worst case is 5000 + 15 × 1000 ms, about 20 seconds, with
                             // the UI thread blocked the whole time.
@@ -452,7 +454,7 @@ namespace MineLinDTM
                         }
                         else
                         {
-                            DTMModule.Dialog.FdtMessageBox(DTMModule.Resource.GetResourceLabel(_cstrDianavLocScope, _cstrLabelNIDriverNotStarted),
+                            DTMModule.Dialog.FdtMessageBox(DTMModule.Resource.GetResourceLabel(_cstrDianavLocScope, _cstrLabelNINotInstalled),
                                 CWBaseDefinitions.MSGBOXTYPE.INFORMATION, CWBaseDefinitions.MSGBOXBTNGROUP.OK, CWBaseDefinitions.MSGBOXBTN.NONE);
                         }
 
@@ -460,7 +462,7 @@ namespace MineLinDTM
                     else
                     {
 
-                        DTMModule.Dialog.FdtMessageBox(DTMModule.Resource.GetResourceLabel(_cstrDianavLocScope, _cstrLabelNINotInstalled),
+                        DTMModule.Dialog.FdtMessageBox(DTMModule.Resource.GetResourceLabel(_cstrDianavLocScope, _cstrLabelNIDriverNotStarted),
                                 CWBaseDefinitions.MSGBOXTYPE.INFORMATION, CWBaseDefinitions.MSGBOXBTNGROUP.OK, CWBaseDefinitions.MSGBOXBTN.NONE);
                     }
                 }
@@ -504,14 +506,18 @@ namespace MineLinDTM
                     GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.NiDefinition).Value = strInterfaceList.ToString();
                    
                 // Close NI session
+                if (iSession != 0)
                     CFFNIFB.nifClose(iSession);
                 
                 
             }
             catch
             {
-                // On an exception the user is told, and the same single offline entry is published
-                // so the combo box is never left empty.
+                // On an exception the session is closed, the user is told, and the same single
+                // offline entry is published so the combo box is never left empty.
+                if (iSession != 0)
+                    CFFNIFB.nifClose(iSession);
+                _bIsNIInterfaceInitialized = false;
                 DTMModule.Dialog.FdtMessageBox(DTMModule.Resource.GetResourceLabel(_cstrDianavLocScope, _cstrLabelInterfaceError), CWBaseDefinitions.MSGBOXTYPE.INFORMATION, CWBaseDefinitions.MSGBOXBTNGROUP.OK, CWBaseDefinitions.MSGBOXBTN.NONE);
                 StringBuilder serializedInterfaceException = new StringBuilder();
                 interfaceNames = new string[1];
