@@ -624,13 +624,18 @@ namespace MineLinDTM
                     {
                         // Write the new FDT Tag name to the XML parameter stream
                         parameter.FDTTag = oValue.ToString();
+                        bool bWritten = false;
                         try
                         {
                             parameter.PDTag = oValue.ToString();
-                            chilDTM.SetParameters(_cstrXmlCloseFDTElement, parameter.XmlDocument.InnerXml);
+                            bWritten = chilDTM.SetParameters(_cstrXmlCloseFDTElement, parameter.XmlDocument.InnerXml);
                         }
                         catch
                         {
+                        }
+                        if (!bWritten)
+                        {
+                            DTMModule.Events.OnErrorMessage("SystemTag: " + strSystemTag + " , Message: the tag could not be written");
                         }
                     }
                     else
@@ -662,6 +667,7 @@ namespace MineLinDTM
                     XmlFFParameters parameter = new XmlFFParameters(parameters, this.DTMModule.Tracer, this.DTMModule.XMLSchemaPath, this.DTMModule.DtmDataPath);
                     if (parameter.Validate())
                     {
+                        bool bWritten = false;
                         try
                         {
                             // The new address is written to whichever address element the document
@@ -671,10 +677,14 @@ namespace MineLinDTM
                             else if (parameter.SlaveAddress != null)
                                 parameter.SlaveAddress = (oValue.ToString());
                             // If neither element exists, the unchanged document is written back.
-                            chilDTM.SetParameters(_cstrXmlCloseFDTElement, parameter.XmlDocument.InnerXml);
+                            bWritten = chilDTM.SetParameters(_cstrXmlCloseFDTElement, parameter.XmlDocument.InnerXml);
                         }
                         catch
                         {
+                        }
+                        if (!bWritten)
+                        {
+                            DTMModule.Events.OnErrorMessage("SystemTag: " + strSystemTag + " , Message: the address could not be written");
                         }
                     }
                     else
