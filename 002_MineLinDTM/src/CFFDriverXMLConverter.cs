@@ -435,17 +435,15 @@ namespace MineLinDTM
                             XMLResponse.Append("<ffdevice:FoundationFieldbusH1Device ");
 
                             XMLResponse.Append("fftypes:deviceType=\"" + scanDeviceInfo.deviceType + "\" ");                            
-                            XMLResponse.Append("fdt:tag=\"" + scanDeviceInfo.tag + "\" ");                            
-                            XMLResponse.Append("fftypes:devID=\"" + scanDeviceInfo.devID + "\">");
+                            XMLResponse.Append("fdt:tag=\"" + BaseFunctions.XmlEscapeString(scanDeviceInfo.tag) + "\" ");                            
+                            XMLResponse.Append("fftypes:devID=\"" + BaseFunctions.XmlEscapeString(scanDeviceInfo.devID) + "\">");
                             // Each device gets one VfdIdentification element per entry, followed
                             // by exactly one DataLinkAddress element.
                             foreach (LiveList.vfdIdentification vfdIdentification in scanDeviceInfo.vfdIdentifications)
                             {
                                 XMLResponse.Append("  <fftypes:VfdIdentification ");
                                 XMLResponse.Append("    deviceRevision=\"" + vfdIdentification.deviceRevision + "\" ");
-                                // Whatever ddRevision holds is followed by a literal space inside
-                                // the attribute value.
-                                XMLResponse.Append("    ddRevision=\"" + vfdIdentification.ddRevision + " \" ");
+                                XMLResponse.Append("    ddRevision=\"" + vfdIdentification.ddRevision + "\" ");
                                 XMLResponse.Append("    devType=\"" + vfdIdentification.devType + "\" ");
                                 XMLResponse.Append("    fdt:manufacturerId=\"" + vfdIdentification.manufacturerId + "\" ");
                                 XMLResponse.Append("    vfdTag=\"" + vfdIdentification.vfdTag + "\" />");
@@ -525,8 +523,8 @@ namespace MineLinDTM
 								XMLResponse = _cstrFFFDTStartTag + "<SmIdentifyResponse" +
 									"     fftypes:communicationReference=\"" + Job.ContextInfo.CommRef + "\">" +
 									"<SmIdentifyResponseEntry "  +
-									"fdt:tag=\"" + ((CFFProtocolGenerator)Job.ProtocolGenerator).DeviceTag + "\" " +
-                                    "fftypes:devID=\"" + ((CFFProtocolGenerator)Job.ProtocolGenerator).DeviceID + "\"" +
+									"fdt:tag=\"" + BaseFunctions.XmlEscapeString(((CFFProtocolGenerator)Job.ProtocolGenerator).DeviceTag) + "\" " +
+                                    "fftypes:devID=\"" + BaseFunctions.XmlEscapeString(((CFFProtocolGenerator)Job.ProtocolGenerator).DeviceID) + "\"" +
 									"/></SmIdentifyResponse></FDT>";
 							}
 							else
