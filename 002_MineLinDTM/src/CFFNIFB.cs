@@ -716,9 +716,6 @@ namespace MineLinDTM
                 error = nifGetDeviceListNI(desc, devInfoList, ref numDevices, ref revision);
                 if (error == (int)CFFNIFB.enumNiErrorCodes.E_OK)
                 {
-                    // After a successful retry, the caller gets back the value it passed in, not
-                    // the one the driver wrote.
-                    revision = revisionSpecified;
                     devInfo = ConvertNIDevInfoList(numDevices, devInfoList);
                 }
             }
