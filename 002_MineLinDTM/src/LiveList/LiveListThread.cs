@@ -411,18 +411,18 @@ namespace MineLinDTM.LiveList
 			if (bSyncLiveList)
 			{
 				// Iterates over a copy because entries are removed from the live table inside the
-				// loop. Unlike the evDefault path, only error 0 counts as success here, and a
-				// failed device is not put back.
+				// loop. Unlike the evDefault path, only error 0 counts as success here; a failed
+				// device stays pending.
 				Hashtable bufferofKeys = (Hashtable)_UnkonwDeviceList.Clone();
 				foreach (object obj in bufferofKeys.Keys)
 				{
 					CFFNIFB.nifDeviceInfo_t deviceInfo = (CFFNIFB.nifDeviceInfo_t)bufferofKeys[obj];
 					if (deviceInfo.flags == 0)
 					{
-						_UnkonwDeviceList.Remove(obj);
 						ScanDeviceInfo scanDeviceInfo;
 						if (_ffController.ReadOneUnkownDevice(deviceInfo, out scanDeviceInfo) == 0)
 						{
+							_UnkonwDeviceList.Remove(obj);
 							_ScanDeviceInfos.Add(GetKey(deviceInfo), scanDeviceInfo);
 							SetLiveList2XML(true);
 						}
