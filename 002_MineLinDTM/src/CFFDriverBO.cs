@@ -301,14 +301,14 @@ namespace MineLinDTM
             StringBuilder deviceList = new StringBuilder();
             deviceList.Append(_cstrDefaultDeviceList);
             
-            AddDeviceList2XML(deviceList,true);
+            AddDeviceList2XML(deviceList,true,0);
 
             // Reattach only after the default list is in place, so later selections by the user
             // are handled again.
             GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.ActualDTM).AddValueDelegate(new ValueChanged(this.OnActualDTMChanged));
         }
 
-        private void AddDeviceList2XML(StringBuilder deviceList, bool bSetInitialValue )
+        private void AddDeviceList2XML(StringBuilder deviceList, bool bSetInitialValue, byte byInitialValue )
         {
             StringBuilder buffer = new StringBuilder();
             // The same enumeration entries are written into both the English and German language
@@ -322,7 +322,7 @@ namespace MineLinDTM
             this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.DeviceDefinition).Value = buffer.ToString();
             if (bSetInitialValue)
             {
-                this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.ActualDTM).Value = ((byte)0);
+                this.GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.ActualDTM).Value = byInitialValue;
             }
             else
             {
@@ -340,8 +340,13 @@ namespace MineLinDTM
             IEnumerator enumerator = ((CFFDriverChannel)DTMModule.Channel("FFH1")).DTMSystemTags.GetEnumerator();
             StringBuilder deviceList = new StringBuilder();
             int nCountIndex = 0;
+            // An entry's value is its child's index in the system tag list, the index the
+            // selection handlers read; the first entry is the initial selection.
+            int nSystemTagIndex = -1;
+            byte byFirstValue = 0;
             while (enumerator.MoveNext())
             {
+                nSystemTagIndex++;
                 String strSystemTag = enumerator.Current as String;
                 //Get Child DTM
                 IDtmParameter chilDTM = DTMModule.Topology.GetDtmForSystemTag(strSystemTag) as IDtmParameter;
@@ -361,7 +366,9 @@ namespace MineLinDTM
                             if (strSlaveAddress == null)
                                 strSlaveAddress = parameter.SlaveAddress;
                             // Add new enumeration item
-                            deviceList.Append(@"<ENUM INDEX="""+ nCountIndex +@""" VALUE="""+ nCountIndex +@""">" + strSlaveAddress.PadLeft(3) + " " + strFDTTag + @"</ENUM>");
+                            deviceList.Append(@"<ENUM INDEX="""+ nCountIndex +@""" VALUE="""+ nSystemTagIndex +@""">" + strSlaveAddress.PadLeft(3) + " " + strFDTTag + @"</ENUM>");
+                            if (nCountIndex == 0)
+                                byFirstValue = (byte)nSystemTagIndex;
                             // Children whose parameters fail validation or throw are not counted,
                             // so they get no list entry.
                             nCountIndex++;
@@ -379,7 +386,7 @@ namespace MineLinDTM
             // With no valid child, DeviceDefinition is left as it was, for example the "No Device"
             // default set by SetDefaultValue.
             if (nCountIndex > 0)
-                AddDeviceList2XML(deviceList, bSetInitialValue);  
+                AddDeviceList2XML(deviceList, bSetInitialValue, byFirstValue);  
         }
 
         /// <summary>
@@ -398,6 +405,7 @@ namespace MineLinDTM
                 {
                     strFilePath = (String)objValue;
                 }
+                niKey.Close();
             }
             return strFilePath;
         }
@@ -405,7 +413,7 @@ namespace MineLinDTM
         private void SetInterfaceConfiguration()
         {
             int iVersion = 0;
-            int iSession;
+            int iSession = 0;
             CFFNIFB.nifInterfaceInfo_t[] lpInterfaceInfo = null;
             StringBuilder serializedInterface = new StringBuilder();
 
@@ -425,11 +433,12 @@ namespace MineLinDTM
                             // The stored path is joined directly to the relative executable name,
                             // so the registry value must end with a separator.
                             ProcessStartInfo processInfo = new ProcessStartInfo(_cstrNIPath + _cstrNIApplicationName);
-                            processInfo.RedirectStandardError = true;
+                            processInfo.RedirectStandardError = false;
                             processInfo.UseShellExecute = false;
                             Process CMProcess = new Process();
                             CMProcess.StartInfo = processInfo;
                             CMProcess.Start();
+                            CMProcess.Close();
                             // Give the communication manager 5000 ms to come up before the first
                             // retry. The worst case is 5000 + 15 × 1000 ms, about 20 seconds, with
                             // the UI thread blocked the whole time.
@@ -445,7 +454,7 @@ namespace MineLinDTM
                         }
                         else
                         {
-                            DTMModule.Dialog.FdtMessageBox(DTMModule.Resource.GetResourceLabel(_cstrDianavLocScope, _cstrLabelNIDriverNotStarted),
+                            DTMModule.Dialog.FdtMessageBox(DTMModule.Resource.GetResourceLabel(_cstrDianavLocScope, _cstrLabelNINotInstalled),
                                 CWBaseDefinitions.MSGBOXTYPE.INFORMATION, CWBaseDefinitions.MSGBOXBTNGROUP.OK, CWBaseDefinitions.MSGBOXBTN.NONE);
                         }
 
@@ -453,7 +462,7 @@ namespace MineLinDTM
                     else
                     {
 
-                        DTMModule.Dialog.FdtMessageBox(DTMModule.Resource.GetResourceLabel(_cstrDianavLocScope, _cstrLabelNINotInstalled),
+                        DTMModule.Dialog.FdtMessageBox(DTMModule.Resource.GetResourceLabel(_cstrDianavLocScope, _cstrLabelNIDriverNotStarted),
                                 CWBaseDefinitions.MSGBOXTYPE.INFORMATION, CWBaseDefinitions.MSGBOXBTNGROUP.OK, CWBaseDefinitions.MSGBOXBTN.NONE);
                     }
                 }
@@ -497,14 +506,18 @@ namespace MineLinDTM
                     GetObject(CWBaseDefinitions.DATASET.OFFLINE, (int)enumVariable.NiDefinition).Value = strInterfaceList.ToString();
                    
                 // Close NI session
+                if (iSession != 0)
                     CFFNIFB.nifClose(iSession);
                 
                 
             }
             catch
             {
-                // On an exception the user is told, and the same single offline entry is published
-                // so the combo box is never left empty.
+                // On an exception the session is closed, the user is told, and the same single
+                // offline entry is published so the combo box is never left empty.
+                if (iSession != 0)
+                    CFFNIFB.nifClose(iSession);
+                _bIsNIInterfaceInitialized = false;
                 DTMModule.Dialog.FdtMessageBox(DTMModule.Resource.GetResourceLabel(_cstrDianavLocScope, _cstrLabelInterfaceError), CWBaseDefinitions.MSGBOXTYPE.INFORMATION, CWBaseDefinitions.MSGBOXBTNGROUP.OK, CWBaseDefinitions.MSGBOXBTN.NONE);
                 StringBuilder serializedInterfaceException = new StringBuilder();
                 interfaceNames = new string[1];
@@ -611,13 +624,18 @@ namespace MineLinDTM
                     {
                         // Write the new FDT Tag name to the XML parameter stream
                         parameter.FDTTag = oValue.ToString();
+                        bool bWritten = false;
                         try
                         {
                             parameter.PDTag = oValue.ToString();
-                            chilDTM.SetParameters(_cstrXmlCloseFDTElement, parameter.XmlDocument.InnerXml);
+                            bWritten = chilDTM.SetParameters(_cstrXmlCloseFDTElement, parameter.XmlDocument.InnerXml);
                         }
                         catch
                         {
+                        }
+                        if (!bWritten)
+                        {
+                            DTMModule.Events.OnErrorMessage("SystemTag: " + strSystemTag + " , Message: the tag could not be written");
                         }
                     }
                     else
@@ -649,6 +667,7 @@ namespace MineLinDTM
                     XmlFFParameters parameter = new XmlFFParameters(parameters, this.DTMModule.Tracer, this.DTMModule.XMLSchemaPath, this.DTMModule.DtmDataPath);
                     if (parameter.Validate())
                     {
+                        bool bWritten = false;
                         try
                         {
                             // The new address is written to whichever address element the document
@@ -658,10 +677,14 @@ namespace MineLinDTM
                             else if (parameter.SlaveAddress != null)
                                 parameter.SlaveAddress = (oValue.ToString());
                             // If neither element exists, the unchanged document is written back.
-                            chilDTM.SetParameters(_cstrXmlCloseFDTElement, parameter.XmlDocument.InnerXml);
+                            bWritten = chilDTM.SetParameters(_cstrXmlCloseFDTElement, parameter.XmlDocument.InnerXml);
                         }
                         catch
                         {
+                        }
+                        if (!bWritten)
+                        {
+                            DTMModule.Events.OnErrorMessage("SystemTag: " + strSystemTag + " , Message: the address could not be written");
                         }
                     }
                     else

@@ -435,17 +435,15 @@ namespace MineLinDTM
                             XMLResponse.Append("<ffdevice:FoundationFieldbusH1Device ");
 
                             XMLResponse.Append("fftypes:deviceType=\"" + scanDeviceInfo.deviceType + "\" ");                            
-                            XMLResponse.Append("fdt:tag=\"" + scanDeviceInfo.tag + "\" ");                            
-                            XMLResponse.Append("fftypes:devID=\"" + scanDeviceInfo.devID + "\">");
+                            XMLResponse.Append("fdt:tag=\"" + BaseFunctions.XmlEscapeString(scanDeviceInfo.tag) + "\" ");                            
+                            XMLResponse.Append("fftypes:devID=\"" + BaseFunctions.XmlEscapeString(scanDeviceInfo.devID) + "\">");
                             // Each device gets one VfdIdentification element per entry, followed
                             // by exactly one DataLinkAddress element.
                             foreach (LiveList.vfdIdentification vfdIdentification in scanDeviceInfo.vfdIdentifications)
                             {
                                 XMLResponse.Append("  <fftypes:VfdIdentification ");
                                 XMLResponse.Append("    deviceRevision=\"" + vfdIdentification.deviceRevision + "\" ");
-                                // Whatever ddRevision holds is followed by a literal space inside
-                                // the attribute value.
-                                XMLResponse.Append("    ddRevision=\"" + vfdIdentification.ddRevision + " \" ");
+                                XMLResponse.Append("    ddRevision=\"" + vfdIdentification.ddRevision + "\" ");
                                 XMLResponse.Append("    devType=\"" + vfdIdentification.devType + "\" ");
                                 XMLResponse.Append("    fdt:manufacturerId=\"" + vfdIdentification.manufacturerId + "\" ");
                                 XMLResponse.Append("    vfdTag=\"" + vfdIdentification.vfdTag + "\" />");
@@ -492,12 +490,22 @@ namespace MineLinDTM
 				
 					case CFFProtocolGenerator.FF_TRANSACTION_TYPE.FMS_GETOD:
 						{
-							XMLResponse = _cstrFFFDTStartTag + 
-								"<fms:FmsGetOdResponse fftypes:communicationReference=\"" + Job.ContextInfo.CommRef + "\" " +
-                                    "moreFollows=\"1\" numberOfObjectDescriptions=\"5\" " +
-								"><fdt:CommunicationData byteArray=\"" + 
-								BaseFunctions.ConvertByteArrayToString(Job.DataResponse) +
-								"\" /></fms:FmsGetOdResponse>" + "</FDT>";
+							// The controller reads the one description of the requested index.
+							if (Job.ErrorCode == 0)
+							{
+								XMLResponse = _cstrFFFDTStartTag + 
+									"<fms:FmsGetOdResponse fftypes:communicationReference=\"" + Job.ContextInfo.CommRef + "\" " +
+                                        "moreFollows=\"0\" numberOfObjectDescriptions=\"1\" " +
+									"><fdt:CommunicationData byteArray=\"" + 
+									BaseFunctions.ConvertByteArrayToString(Job.DataResponse) +
+									"\" /></fms:FmsGetOdResponse>" + "</FDT>";
+							}
+							else
+							{
+								XMLResponse = _cstrFFFDTStartTag + "<fms:FmsServiceError fftypes:communicationReference=\"" + Job.ContextInfo.CommRef + "\">" +
+									" <fms:CommonErrorType>" + GenerateErrorInfoXml(Job.ErrorCode) + "</fms:CommonErrorType>" + 
+									"</fms:FmsServiceError>" + "</FDT>";
+							}
 							// The reply above must be built first, because it echoes the request's
 							// communication reference. After that, the job context is switched to
 							// the connection's reference that the generator holds.
@@ -515,8 +523,8 @@ namespace MineLinDTM
 								XMLResponse = _cstrFFFDTStartTag + "<SmIdentifyResponse" +
 									"     fftypes:communicationReference=\"" + Job.ContextInfo.CommRef + "\">" +
 									"<SmIdentifyResponseEntry "  +
-									"fdt:tag=\"" + ((CFFProtocolGenerator)Job.ProtocolGenerator).DeviceTag + "\" " +
-                                    "fftypes:devID=\"" + ((CFFProtocolGenerator)Job.ProtocolGenerator).DeviceID + "\"" +
+									"fdt:tag=\"" + BaseFunctions.XmlEscapeString(((CFFProtocolGenerator)Job.ProtocolGenerator).DeviceTag) + "\" " +
+                                    "fftypes:devID=\"" + BaseFunctions.XmlEscapeString(((CFFProtocolGenerator)Job.ProtocolGenerator).DeviceID) + "\"" +
 									"/></SmIdentifyResponse></FDT>";
 							}
 							else
