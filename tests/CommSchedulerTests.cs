@@ -8,17 +8,24 @@ using Xunit;
 /// The block scheduler of the comm layer, through a device DTM and its comm module joined as a
 /// library caller joins them. Blocks are queued through the public TransactionRequest while the
 /// DTM is GOINGONLINE (they wait there as they do during a connect); the private scheduler is
-/// then asked for the next block as PerformNextJob asks it.
+/// then asked for the next block as PerformNextJob asks it. A dropped connection fails the blocks
+/// still waiting.
 /// </summary>
 public class CommSchedulerTests
 {
-	private readonly ExampleDeviceComm _Comm = new ExampleDeviceComm(false, null);
+	private readonly ExampleDeviceComm _Comm = new ExampleDeviceComm(false, new CWHARTXMLConverter());
+	private readonly ExampleDeviceDtm _Dtm;
 
 	public CommSchedulerTests()
 	{
-		ExampleDeviceDtm dtm = new ExampleDeviceDtm(_Comm);
+		_Dtm = new ExampleDeviceDtm(_Comm);
+		SetState(FDT_STATE.GOINGONLINE);
+	}
+
+	private void SetState(FDT_STATE state)
+	{
 		typeof(CWBaseDTM).GetMethod("SetState", BindingFlags.NonPublic | BindingFlags.Instance)
-			.Invoke(dtm, new object[] { FDT_STATE.GOINGONLINE });
+			.Invoke(_Dtm, new object[] { state });
 	}
 
 	private void QueueBlock(string strId, TRANSACTION_PRIORITY priority)
@@ -65,5 +72,18 @@ public class CommSchedulerTests
 		Assert.True(_Comm.TransactionBlockCancel("A"));
 
 		Assert.Equal(new[] { "B", "C" }, ServeAll());
+	}
+
+	[Fact]
+	public void AnUnexpectedDisconnectWithoutInvokeIdFailsTheWaitingBlocks()
+	{
+		QueueBlock("A", TRANSACTION_PRIORITY.NORMAL);
+		SetState(FDT_STATE.ONLINE);
+
+		// The parent drops the connection on its own and reports it with no invoke id.
+		_Comm.OnDisconnectResponse(null, "<FDT/>");
+		LibraryDtmTests.WaitFor(() => _Dtm.CurrentState == FDT_STATE.COMMUNICATIONSET);
+		Assert.Equal(COMMUNICATION_ERROR.NO_CONNECTION, Assert.Single(_Comm.Answered).CommError);
+		Assert.Empty(ServeAll());
 	}
 }

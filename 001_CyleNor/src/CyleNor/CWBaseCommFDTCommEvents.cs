@@ -1889,7 +1889,7 @@ namespace CyleNor
             {
                 // Searching invokeID in list of disconnect requests
                 BaseTransactionInfo TInfoNew = null;
-                if (this._PendingDisconnectRequests.Contains(invokeId))
+                if (invokeId != null && this._PendingDisconnectRequests.Contains(invokeId))
                 {
                     // Extract the transaction-info from the pending buffer !
                     TInfoNew = (BaseTransactionInfo) this._PendingDisconnectRequests[invokeId];
