@@ -6,8 +6,11 @@ using System.Xml;
 using CWBaseDefinitions;
 using CyleNor;
 using DorbeDor;
+using Frame;
+using MineLinDTM;
 using Xunit;
 
+[Collection("nifb")]
 public class BusinessObjectTests
 {
 	private ArrayList _Values = new ArrayList();
@@ -128,5 +131,16 @@ public class BusinessObjectTests
 		Assert.Equal("E failed", copy.GetValue(DATASET.OFFLINE, iLogId));
 		Assert.Equal((byte)2, copy.GetValue(DATASET.OFFLINE, 13));
 		Assert.Equal("", copy.GetValue(DATASET.OFFLINE, 14));
+	}
+
+	[Fact]
+	public void ConfigPassesTheFramesUserLevelToTheBusinessObject()
+	{
+		CFFDriverMain dtm = (CFFDriverMain)DtmStartTests.Start(new FrameContainer(new StringWriter(), ""));
+		// What Config does before its licence check, with the level spelled as the FDT schema spells it.
+		typeof(CWBaseDTM).GetMethod("HandleIDtm_Config", BindingFlags.Instance | BindingFlags.NonPublic)
+			.Invoke(dtm, new object[] { Program.UserInformation("user", "maintenance", "project") });
+		CWBaseBusinessObject bo = dtm.BOModule;
+		Assert.Equal((int)USERLEVEL.USER_LEVEL_MAINTENENCE, bo.GetValue(DATASET.OFFLINE, bo.GetIdByName(DATASET.OFFLINE, "__DDC__FDTUserLevel")));
 	}
 }

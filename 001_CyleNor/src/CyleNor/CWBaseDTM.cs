@@ -1347,6 +1347,7 @@ namespace CyleNor
 						case "OPERATOR" :
 							lUserLevel = USERLEVEL.USER_LEVEL_OPERATOR;
 							break;
+						case "MAINTENANCE" :
 						case "MAINTENENCE" :
 							lUserLevel = USERLEVEL.USER_LEVEL_MAINTENENCE;
 							break;
