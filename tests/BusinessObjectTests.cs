@@ -7,12 +7,23 @@ using CWBaseDefinitions;
 using CyleNor;
 using DorbeDor;
 using Frame;
+using Jigfdt.Fdt100;
 using MineLinDTM;
 using Xunit;
 
 [Collection("nifb")]
 public class BusinessObjectTests
 {
+	/// <summary>A frame that refuses every save request and counts the data set locks it holds.</summary>
+	class RefusingFrame : FrameContainer, IFdtContainer
+	{
+		internal int Locks;
+		public RefusingFrame() : base(new StringWriter(), "") { }
+		bool IFdtContainer.LockDataSet(string systemTag) { Locks++; return true; }
+		bool IFdtContainer.UnlockDataSet(string systemTag) { Locks--; return true; }
+		bool IFdtContainer.SaveRequest(string systemTag) { return false; }
+	}
+
 	private ArrayList _Values = new ArrayList();
 
 	private void OnValueChanged(object Changed)
@@ -142,5 +153,19 @@ public class BusinessObjectTests
 			.Invoke(dtm, new object[] { Program.UserInformation("user", "maintenance", "project") });
 		CWBaseBusinessObject bo = dtm.BOModule;
 		Assert.Equal((int)USERLEVEL.USER_LEVEL_MAINTENENCE, bo.GetValue(DATASET.OFFLINE, bo.GetIdByName(DATASET.OFFLINE, "__DDC__FDTUserLevel")));
+	}
+
+	[Fact]
+	public void TheDataSetIsUnlockedWhenTheFrameRefusesToSaveIt()
+	{
+		RefusingFrame frame = new RefusingFrame();
+		CFFDriverMain dtm = DtmStartTests.Configured(frame);
+		XmlDocument parameters = new XmlDocument();
+		parameters.LoadXml(dtm.GetParameters(""));
+		((XmlElement)parameters.GetElementsByTagName("DtmDevice")[0]).SetAttribute("tag", "x-schema:FDTDataTypesSchema.xml", "FF-NEW");
+		Assert.True(dtm.SetParameters("", parameters.OuterXml));
+
+		Assert.False(dtm.HasDatasetLock);
+		Assert.Equal(0, frame.Locks);
 	}
 }

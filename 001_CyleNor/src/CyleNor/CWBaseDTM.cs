@@ -995,6 +995,23 @@ namespace CyleNor
 						Tracer.Trace(TRACE_MODULE.FDT, TRACE_LEVEL.ALWAYS, "SaveRequest failed");
 					}
 
+					// No save follows: the lock kept for it is released here
+					Monitor.Enter(_SyncLocking);
+					try
+					{
+						if (true == HasDatasetLock && true == _bIsSaveRequestSend)
+						{
+							_bIsSaveRequestSend = false;
+							if ((--_iHasDatasetLock) == 0 && false == FdtContainer.UnlockDataSet(SystemTag))
+							{
+								Events.OnErrorMessage("ERROR! Cannot unlock database!");
+							}
+						}
+					}
+					finally
+					{
+						Monitor.Exit(_SyncLocking);
+					}
 				}
 			}
 			if (Tracer.IsEnabled)
