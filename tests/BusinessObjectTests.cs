@@ -7,6 +7,7 @@ using CWBaseDefinitions;
 using CyleNor;
 using DorbeDor;
 using Frame;
+using Jigfdt.COMInterop;
 using Jigfdt.Fdt100;
 using MineLinDTM;
 using Xunit;
@@ -22,6 +23,15 @@ public class BusinessObjectTests
 		bool IFdtContainer.LockDataSet(string systemTag) { Locks++; return true; }
 		bool IFdtContainer.UnlockDataSet(string systemTag) { Locks--; return true; }
 		bool IFdtContainer.SaveRequest(string systemTag) { return false; }
+	}
+
+	/// <summary>A library DTM with the BO below, whose own part of the persistent data cannot be collected.</summary>
+	class UnsavableDtm : CWDeviceDTM
+	{
+		public UnsavableDtm() { InitializeComponents(new ExampleDeviceComm(false, null), CreateBO()); }
+		protected override void HandleIDtmInformation_GetInformation(ref InformationInfo DtmInfo) { }
+		protected override bool CalculateParameters(ref CyleNor.ParameterInfo ParameterInfo) { return true; }
+		protected internal override void Handle_SavePersistentData(ResXResourceWriter xmlres) { throw new IOException("disk full"); }
 	}
 
 	private ArrayList _Values = new ArrayList();
@@ -167,5 +177,24 @@ public class BusinessObjectTests
 
 		Assert.False(dtm.HasDatasetLock);
 		Assert.Equal(0, frame.Locks);
+	}
+
+	[Fact]
+	public void ASaveWhoseDataCannotBeCollectedFailsAndWritesNothing()
+	{
+		FrameContainer frame = new FrameContainer(new StringWriter(), "");
+		UnsavableDtm dtm = new UnsavableDtm();
+		((UCOMIPersistStreamInit)dtm).InitNew();
+		Assert.True(dtm.Environment("DEV_1", frame));
+		Assert.True(dtm.InitNew("<FDT xmlns=\"x-schema:DTMInitSchema.xml\" xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\">"
+			+ "<fdt:DtmDeviceType><fdt:VersionInformation name=\"Test Device\"/></fdt:DtmDeviceType></FDT>"));
+		// What the frame holds from an earlier save.
+		frame.PersistentData = new byte[] { 1 };
+		Assert.Throws<IOException>(() => ((UCOMIPersistPropertyBag)dtm).Save(frame, true, true));
+		Assert.Equal(new byte[] { 1 }, frame.PersistentData);
+
+		// The stream is not reached.
+		Assert.Throws<IOException>(() => ((UCOMIPersistStreamInit)dtm).Save(null, true));
+		Assert.Equal(STORAGE_STATE.TRANSIENT, dtm.Parameter.StorageState);
 	}
 }

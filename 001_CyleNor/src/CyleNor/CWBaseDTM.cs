@@ -3258,7 +3258,9 @@ namespace CyleNor
 					}
 					catch (Exception ex)
 					{
+						// Nothing is written and the data stay transient: the save fails
 						Tracer.Exception(TRACE_MODULE.GENERICBASE, ex);
+						throw;
 					}
 				}
 
@@ -3600,7 +3602,9 @@ namespace CyleNor
 				}
 				catch (Exception ex)
 				{
+					// Nothing is written over the frame's data: the save fails
 					Tracer.Exception(TRACE_MODULE.GENERICBASE, ex);
+					throw;
 				}
 
 
