@@ -193,11 +193,14 @@ namespace CyleNor
                 // Convert the response in the transaction-info structure
                 XMLConverter.ConvertIFdtCommunicationEvent_OnTransactionResponse(TInfo);
 
-                // Mark this transaction as finished
-                TInfo.TBlock.SetPendingTransactions = TInfo.TBlock.PendingTransactions - 1;
-                // The counters are updated before the callback runs, so the callback already sees
-                // this transaction as finished.
-                TInfo.TBlock.SetFinishedTransactions = TInfo.TBlock.FinishedTransactions + 1;
+                // Mark this transaction as finished, under the lock the job thread counts with
+                lock (_PendingTransactions.SyncRoot)
+                {
+                    TInfo.TBlock.SetPendingTransactions = TInfo.TBlock.PendingTransactions - 1;
+                    // The counters are updated before the callback runs, so the callback already sees
+                    // this transaction as finished.
+                    TInfo.TBlock.SetFinishedTransactions = TInfo.TBlock.FinishedTransactions + 1;
+                }
                 /*
                  * Pass back the transaction response to the listener...
                  * This action should be the LAST action concerning this response because the callee could
