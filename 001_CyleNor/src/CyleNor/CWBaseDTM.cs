@@ -525,6 +525,13 @@ namespace CyleNor
 				else if ((FDT_STATE.GOINGOFFLINE == oldState) && (FDT_STATE.COMMUNICATIONSET == newState))
 				{
 					Events.OnOnlineStateChanged(false);
+					if (true == DTMHasChannels())
+					{
+						foreach(CWChannel channel in ChannelCollection)
+						{
+							channel.ConnectionResult(false);
+						}
+					}
 					if (true == ReleaseCommSignaled)
 					{
 						OnPreparedToReleaseCommunication();
@@ -1808,6 +1815,7 @@ namespace CyleNor
 							
 							registryKey.SetValue("Width", Configuration.ContainerWidth);
 							registryKey.SetValue("Height", Configuration.ContainerHeight);
+							registryKey.Close();
 						}
 						bResult = true;
 					}
@@ -1858,6 +1866,7 @@ namespace CyleNor
 
 							registryKey.SetValue("Width", Configuration.ContainerWidth);
 							registryKey.SetValue("Height", Configuration.ContainerHeight);
+							registryKey.Close();
 						}
 
 						bResult = true;
