@@ -6,10 +6,34 @@ using System.Xml;
 using CWBaseDefinitions;
 using CyleNor;
 using DorbeDor;
+using Frame;
+using Jigfdt.COMInterop;
+using Jigfdt.Fdt100;
+using MineLinDTM;
 using Xunit;
 
+[Collection("nifb")]
 public class BusinessObjectTests
 {
+	/// <summary>A frame that refuses every save request and counts the data set locks it holds.</summary>
+	class RefusingFrame : FrameContainer, IFdtContainer
+	{
+		internal int Locks;
+		public RefusingFrame() : base(new StringWriter(), "") { }
+		bool IFdtContainer.LockDataSet(string systemTag) { Locks++; return true; }
+		bool IFdtContainer.UnlockDataSet(string systemTag) { Locks--; return true; }
+		bool IFdtContainer.SaveRequest(string systemTag) { return false; }
+	}
+
+	/// <summary>A library DTM with the BO below, whose own part of the persistent data cannot be collected.</summary>
+	class UnsavableDtm : CWDeviceDTM
+	{
+		public UnsavableDtm() { InitializeComponents(new ExampleDeviceComm(false, null), CreateBO()); }
+		protected override void HandleIDtmInformation_GetInformation(ref InformationInfo DtmInfo) { }
+		protected override bool CalculateParameters(ref CyleNor.ParameterInfo ParameterInfo) { return true; }
+		protected internal override void Handle_SavePersistentData(ResXResourceWriter xmlres) { throw new IOException("disk full"); }
+	}
+
 	private ArrayList _Values = new ArrayList();
 
 	private void OnValueChanged(object Changed)
@@ -128,5 +152,49 @@ public class BusinessObjectTests
 		Assert.Equal("E failed", copy.GetValue(DATASET.OFFLINE, iLogId));
 		Assert.Equal((byte)2, copy.GetValue(DATASET.OFFLINE, 13));
 		Assert.Equal("", copy.GetValue(DATASET.OFFLINE, 14));
+	}
+
+	[Fact]
+	public void ConfigPassesTheFramesUserLevelToTheBusinessObject()
+	{
+		CFFDriverMain dtm = (CFFDriverMain)DtmStartTests.Start(new FrameContainer(new StringWriter(), ""));
+		// What Config does before its licence check, with the level spelled as the FDT schema spells it.
+		typeof(CWBaseDTM).GetMethod("HandleIDtm_Config", BindingFlags.Instance | BindingFlags.NonPublic)
+			.Invoke(dtm, new object[] { Program.UserInformation("user", "maintenance", "project") });
+		CWBaseBusinessObject bo = dtm.BOModule;
+		Assert.Equal((int)USERLEVEL.USER_LEVEL_MAINTENENCE, bo.GetValue(DATASET.OFFLINE, bo.GetIdByName(DATASET.OFFLINE, "__DDC__FDTUserLevel")));
+	}
+
+	[Fact]
+	public void TheDataSetIsUnlockedWhenTheFrameRefusesToSaveIt()
+	{
+		RefusingFrame frame = new RefusingFrame();
+		CFFDriverMain dtm = DtmStartTests.Configured(frame);
+		XmlDocument parameters = new XmlDocument();
+		parameters.LoadXml(dtm.GetParameters(""));
+		((XmlElement)parameters.GetElementsByTagName("DtmDevice")[0]).SetAttribute("tag", "x-schema:FDTDataTypesSchema.xml", "FF-NEW");
+		Assert.True(dtm.SetParameters("", parameters.OuterXml));
+
+		Assert.False(dtm.HasDatasetLock);
+		Assert.Equal(0, frame.Locks);
+	}
+
+	[Fact]
+	public void ASaveWhoseDataCannotBeCollectedFailsAndWritesNothing()
+	{
+		FrameContainer frame = new FrameContainer(new StringWriter(), "");
+		UnsavableDtm dtm = new UnsavableDtm();
+		((UCOMIPersistStreamInit)dtm).InitNew();
+		Assert.True(dtm.Environment("DEV_1", frame));
+		Assert.True(dtm.InitNew("<FDT xmlns=\"x-schema:DTMInitSchema.xml\" xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\">"
+			+ "<fdt:DtmDeviceType><fdt:VersionInformation name=\"Test Device\"/></fdt:DtmDeviceType></FDT>"));
+		// What the frame holds from an earlier save.
+		frame.PersistentData = new byte[] { 1 };
+		Assert.Throws<IOException>(() => ((UCOMIPersistPropertyBag)dtm).Save(frame, true, true));
+		Assert.Equal(new byte[] { 1 }, frame.PersistentData);
+
+		// The stream is not reached.
+		Assert.Throws<IOException>(() => ((UCOMIPersistStreamInit)dtm).Save(null, true));
+		Assert.Equal(STORAGE_STATE.TRANSIENT, dtm.Parameter.StorageState);
 	}
 }

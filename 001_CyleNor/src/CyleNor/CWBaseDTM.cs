@@ -525,6 +525,13 @@ namespace CyleNor
 				else if ((FDT_STATE.GOINGOFFLINE == oldState) && (FDT_STATE.COMMUNICATIONSET == newState))
 				{
 					Events.OnOnlineStateChanged(false);
+					if (true == DTMHasChannels())
+					{
+						foreach(CWChannel channel in ChannelCollection)
+						{
+							channel.ConnectionResult(false);
+						}
+					}
 					if (true == ReleaseCommSignaled)
 					{
 						OnPreparedToReleaseCommunication();
@@ -995,6 +1002,23 @@ namespace CyleNor
 						Tracer.Trace(TRACE_MODULE.FDT, TRACE_LEVEL.ALWAYS, "SaveRequest failed");
 					}
 
+					// No save follows: the lock kept for it is released here
+					Monitor.Enter(_SyncLocking);
+					try
+					{
+						if (true == HasDatasetLock && true == _bIsSaveRequestSend)
+						{
+							_bIsSaveRequestSend = false;
+							if ((--_iHasDatasetLock) == 0 && false == FdtContainer.UnlockDataSet(SystemTag))
+							{
+								Events.OnErrorMessage("ERROR! Cannot unlock database!");
+							}
+						}
+					}
+					finally
+					{
+						Monitor.Exit(_SyncLocking);
+					}
 				}
 			}
 			if (Tracer.IsEnabled)
@@ -1347,6 +1371,7 @@ namespace CyleNor
 						case "OPERATOR" :
 							lUserLevel = USERLEVEL.USER_LEVEL_OPERATOR;
 							break;
+						case "MAINTENANCE" :
 						case "MAINTENENCE" :
 							lUserLevel = USERLEVEL.USER_LEVEL_MAINTENENCE;
 							break;
@@ -1790,6 +1815,7 @@ namespace CyleNor
 							
 							registryKey.SetValue("Width", Configuration.ContainerWidth);
 							registryKey.SetValue("Height", Configuration.ContainerHeight);
+							registryKey.Close();
 						}
 						bResult = true;
 					}
@@ -1840,6 +1866,7 @@ namespace CyleNor
 
 							registryKey.SetValue("Width", Configuration.ContainerWidth);
 							registryKey.SetValue("Height", Configuration.ContainerHeight);
+							registryKey.Close();
 						}
 
 						bResult = true;
@@ -3240,7 +3267,9 @@ namespace CyleNor
 					}
 					catch (Exception ex)
 					{
+						// Nothing is written and the data stay transient: the save fails
 						Tracer.Exception(TRACE_MODULE.GENERICBASE, ex);
+						throw;
 					}
 				}
 
@@ -3582,7 +3611,9 @@ namespace CyleNor
 				}
 				catch (Exception ex)
 				{
+					// Nothing is written over the frame's data: the save fails
 					Tracer.Exception(TRACE_MODULE.GENERICBASE, ex);
+					throw;
 				}
 
 
