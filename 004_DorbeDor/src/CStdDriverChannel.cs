@@ -103,6 +103,11 @@ namespace DorbeDor
                 {
                     AddConnectRequest(ConnectJob.CommRef, ConnectJob);
                 }
+                else
+                {
+                    // The idle timer stopped by the request starts again when no links remain.
+                    CheckToStartDisconnectTimer();
+                }
 
                 // Exceptions thrown by the caller's callback are traced and swallowed, so the
                 // worker thread keeps running.
@@ -181,7 +186,7 @@ namespace DorbeDor
                 {
                     string strResponse = XMLConverter.BuildXMLTransactionResponseFromJob(TransactionJob.CommRef, TransactionJob);
 
-                    // Callback failures are ignored, and a missing link means no response is sent
+                    // Callback failures are traced, and a missing link means no response is sent
                     // at all.
                     try
                     {
@@ -191,7 +196,13 @@ namespace DorbeDor
                             EventsInterface.OnTransactionResponse(TransactionJob.ContextInfo.OriginInvokeId, strResponse);
                         }
                     }
-                    catch (Exception) { }
+                    catch (Exception ex)
+                    {
+                        if (Tracer != null)
+                        {
+                            Tracer.Exception(TRACE_MODULE.COMMUNICATION, "exception:", ex);
+                        }
+                    }
                 }
             }
         }
