@@ -554,7 +554,7 @@ namespace DorbeDor
             // needs a non-null ContextInfo, because it reads ContextInfo.CommRef directly.
             if (Job != null && Job.FieldbusFrameResponse.Length == 0)
             {
-                Job.FieldbusFrameRequest = BuildXMLTransactionResponseFromJob(Job.ContextInfo.CommRef, Job);
+                Job.FieldbusFrameResponse = BuildXMLTransactionResponseFromJob(Job.ContextInfo.CommRef, Job);
             }
             return true;
         }
