@@ -89,14 +89,14 @@ public class GuiTests
 		return dev;
 	}
 
-	static string LiveListXml(params device[] devices)
+	static string LiveListXml(Status status, params device[] devices)
 	{
 		MineLinDTM.LiveList.LiveList liveList = new MineLinDTM.LiveList.LiveList();
 		foreach (device dev in devices)
 		{
 			liveList.DeviceList.Add(dev);
 		}
-		liveList.StatusInformation.Status = Status.@new;
+		liveList.StatusInformation.Status = status;
 		StringWriter writer = new StringWriter();
 		new LiveListXmlSerializer().Serialize(writer, liveList);
 		return writer.ToString();
@@ -117,7 +117,7 @@ public class GuiTests
 
 		// Written from another thread, as the live-list thread does.
 		OnOtherThread(() => SetValue(CFFDriverBO.enumVariable.LiveList,
-			LiveListXml(Device(248, "TT-248", false), Device(17, "PT-101", false), Device(30, "NEW-30", true))));
+			LiveListXml(Status.@new, Device(248, "TT-248", false), Device(17, "PT-101", false), Device(30, "NEW-30", true))));
 		Until(() => list.Items.Count == 3);
 		// Active, not yet read, and at a temporary address.
 		Assert.Equal(new[] { "17 PT-101 1", "30 NEW-30 0", "248 TT-248 2" }, Rows(list));
@@ -127,11 +127,21 @@ public class GuiTests
 		Until(() => Find<Label>(form, label => label.Text == "17 ( 0x11 )") != null);
 		Assert.NotNull(Find<Label>(form, label => label.Text == "Active Device"));
 
-		OnOtherThread(() => SetValue(CFFDriverBO.enumVariable.LiveList, LiveListXml(Device(17, "PT-101", false))));
+		OnOtherThread(() => SetValue(CFFDriverBO.enumVariable.LiveList, LiveListXml(Status.@new, Device(17, "PT-101", false))));
 		Until(() => list.Items.Count == 2);
 		// The complete device that went stays as unavailable; the incomplete one is dropped.
 		Assert.Equal(new[] { "17 PT-101 1", "248 TT-248 3" }, Rows(list));
 		Assert.Equal("The DynamicLivelist(TM) is up-to-date", status.Text);
+
+		// The unavailable device comes back; an update then names only the device it completes.
+		SetValue(CFFDriverBO.enumVariable.LiveList, LiveListXml(Status.@new, Device(17, "PT-101", false),
+			Device(248, "TT-248", false), Device(40, "NEW-40", true), Device(41, "NEW-41", true)));
+		Until(() => status.Text == "Update DynamicLivelist(TM) ( 2 incomplete devices)");
+		Assert.Equal(new[] { "17 PT-101 1", "40 NEW-40 0", "41 NEW-41 0", "248 TT-248 2" }, Rows(list));
+		SetValue(CFFDriverBO.enumVariable.LiveList, LiveListXml(Status.update, Device(40, "NEW-40", false)));
+		Until(() => status.Text != "Update DynamicLivelist(TM) ( 2 incomplete devices)");
+		Assert.Equal(new[] { "17 PT-101 1", "40 NEW-40 1", "41 NEW-41 0", "248 TT-248 2" }, Rows(list));
+
 		form.Close();
 	}
 

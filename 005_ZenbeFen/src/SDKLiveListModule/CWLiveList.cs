@@ -275,6 +275,7 @@ namespace ZenbeFen.SDKLiveListModule
 					switch(status)
 					{
 						case ZenbeFen.LiveList.Status.@new:
+							startModule = false;
 							// get the LiveList from the SDK variable
 							_liveListJobManager.QueueJob(new clsNewLiveListJob((string)newValue, 
 							new ZenbeFen.JobManager.delAsyncJobExecute(HandleNewLiveList)));
@@ -584,6 +585,13 @@ namespace ZenbeFen.SDKLiveListModule
 					}
 				}
 
+				// A device that is back with its full data is no longer listed as unavailable.
+				foreach (device devLL in newLiveList.DeviceList)
+				{
+					if (!devLL.UnComplete)
+						_htDeviceDeadList.Remove(devLL.DeviceID);
+				}
+
 				_htDeviceLiveList.Clear();
 				// The old table is emptied before it is replaced. No other reference to its
 				// devices is kept.
@@ -755,7 +763,9 @@ namespace ZenbeFen.SDKLiveListModule
 					}
 				}
 			}
-			DeviceListSelect(iFocus);	
+			// While the rows are rebuilt the stored row may no longer exist.
+			if (iFocus != -1 && iFocus < DeviceList.Items.Count)
+				DeviceListSelect(iFocus);	
 		}
 
 		private void UpdateDeviceListCtrlMarks(int iFocus)
