@@ -142,7 +142,10 @@ public class GuiTests
 		Until(() => status.Text != "Update DynamicLivelist(TM) ( 2 incomplete devices)");
 		Assert.Equal(new[] { "17 PT-101 1", "40 NEW-40 1", "41 NEW-41 0", "248 TT-248 2" }, Rows(list));
 
+		// Closed while a device is still being read: the status animation ends with it.
+		Control module = form.Controls[0];
 		form.Close();
+		Assert.False(Field<System.Windows.Forms.Timer>(module, "_updateTimer").Enabled);
 	}
 
 	[Fact]

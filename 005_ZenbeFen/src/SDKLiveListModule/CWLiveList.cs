@@ -103,7 +103,7 @@ namespace ZenbeFen.SDKLiveListModule
 			_htDeviceUncompleteList						= new System.Collections.Hashtable();
 			_LiveListXmlSerializer						= new ZenbeFen.LiveList.LiveListXmlSerializer();
 
-			_updateTimer								= new System.Windows.Forms.Timer();
+			_updateTimer								= new System.Windows.Forms.Timer(this.components);
 			_updateTimer.Interval						= _ciTimerInterval;
 			_updateTimer.Tick							+= new System.EventHandler(this.TriggerStatusPicture);
 		}
@@ -243,6 +243,9 @@ namespace ZenbeFen.SDKLiveListModule
 
 			if (_liveListJobManager != null)
 				_liveListJobManager = null;
+
+			// stop the status animation; the next new live list starts it again
+			_updateTimer.Stop();
 
 			// clean GenericList of device
 			_htDeviceDeadList.Clear();
