@@ -520,6 +520,9 @@ namespace ZenbeFen.SDKLiveListModule
 
 		private void DeviceInformationReset()
 		{
+			// The controls taken off the panel are disposed, so their handles do not pile up.
+			for (int i = DeviceInformationDisplay.Controls.Count - 1; i >= 0; i--)
+				DeviceInformationDisplay.Controls[i].Dispose();
 			DeviceInformationDisplay.Controls.Clear();
 			Label tmpLabel											= new Label();
         
@@ -812,6 +815,8 @@ namespace ZenbeFen.SDKLiveListModule
 			// DeviceInformationReset clears the panel.
 			if(!this._bSelectedDevice)
 			{
+				for (int i = DeviceInformationDisplay.Controls.Count - 1; i >= 0; i--)
+					DeviceInformationDisplay.Controls[i].Dispose();
 				DeviceInformationDisplay.Controls.Clear();
 				deviceInfo											= new LLCDeviceInfoDislpay();
 				deviceInfo.SuspendLayout();
