@@ -731,7 +731,11 @@ namespace PrisaLio
 
 
 							    // Detect necessary width
-                                SizeF strSize = this.CreateGraphics().MeasureString(strLargestString, Combo.Font);
+                                SizeF strSize;
+                                using (Graphics graphics = this.CreateGraphics())
+                                {
+                                    strSize = graphics.MeasureString(strLargestString, Combo.Font);
+                                }
                                 // Width is the longest text plus 1 pixel, a vertical scroll bar
                                 // and two edges; e.g. text 100 px, scroll bar 17 and edges 2 give
                                 // 100+1+17+4 = 122.
@@ -957,15 +961,20 @@ namespace PrisaLio
                                     String strParameter = m_strParam2.Substring(iPosPath + 1);
 
                                     ISDKDDObjectID pObjectMenuId = (ISDKDDObjectID)alpObjectMenuIds[alpObjectMenuIds.Count - 1];
-                                    SDKProcessing.EnterMenuObject(pObjectMenuId, pObjectParamId, null);
-                                    // The stored item value is what gets written, not the
-                                    // displayed text or the list index.
-                                    SDKProcessing.ExecuteMenuObject(pObjectMenuId, pObjectParamId, item.Value, null);
-                                    SDKProcessing.ExitMenuObject(pObjectMenuId, pObjectParamId, null);
-
-                                    for (int i = alpObjectMenuIds.Count - 1; i >= 0; i--)
+                                    try
                                     {
-                                        SDKProcessing.ExitMenu((ISDKDDObjectID)alpObjectMenuIds[i], null);
+                                        SDKProcessing.EnterMenuObject(pObjectMenuId, pObjectParamId, null);
+                                        // The stored item value is what gets written, not the
+                                        // displayed text or the list index.
+                                        SDKProcessing.ExecuteMenuObject(pObjectMenuId, pObjectParamId, item.Value, null);
+                                        SDKProcessing.ExitMenuObject(pObjectMenuId, pObjectParamId, null);
+                                    }
+                                    finally
+                                    {
+                                        for (int i = alpObjectMenuIds.Count - 1; i >= 0; i--)
+                                        {
+                                            SDKProcessing.ExitMenu((ISDKDDObjectID)alpObjectMenuIds[i], null);
+                                        }
                                     }
 
                                     bOK = true;
