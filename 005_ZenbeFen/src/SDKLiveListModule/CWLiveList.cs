@@ -103,7 +103,7 @@ namespace ZenbeFen.SDKLiveListModule
 			_htDeviceUncompleteList						= new System.Collections.Hashtable();
 			_LiveListXmlSerializer						= new ZenbeFen.LiveList.LiveListXmlSerializer();
 
-			_updateTimer								= new System.Windows.Forms.Timer();
+			_updateTimer								= new System.Windows.Forms.Timer(this.components);
 			_updateTimer.Interval						= _ciTimerInterval;
 			_updateTimer.Tick							+= new System.EventHandler(this.TriggerStatusPicture);
 		}
@@ -244,6 +244,9 @@ namespace ZenbeFen.SDKLiveListModule
 			if (_liveListJobManager != null)
 				_liveListJobManager = null;
 
+			// stop the status animation; the next new live list starts it again
+			_updateTimer.Stop();
+
 			// clean GenericList of device
 			_htDeviceDeadList.Clear();
 			_htDeviceLiveList.Clear();
@@ -275,6 +278,7 @@ namespace ZenbeFen.SDKLiveListModule
 					switch(status)
 					{
 						case ZenbeFen.LiveList.Status.@new:
+							startModule = false;
 							// get the LiveList from the SDK variable
 							_liveListJobManager.QueueJob(new clsNewLiveListJob((string)newValue, 
 							new ZenbeFen.JobManager.delAsyncJobExecute(HandleNewLiveList)));
@@ -516,6 +520,9 @@ namespace ZenbeFen.SDKLiveListModule
 
 		private void DeviceInformationReset()
 		{
+			// The controls taken off the panel are disposed, so their handles do not pile up.
+			for (int i = DeviceInformationDisplay.Controls.Count - 1; i >= 0; i--)
+				DeviceInformationDisplay.Controls[i].Dispose();
 			DeviceInformationDisplay.Controls.Clear();
 			Label tmpLabel											= new Label();
         
@@ -582,6 +589,13 @@ namespace ZenbeFen.SDKLiveListModule
 					{
 						_htDeviceDeadList.Add(dev.DeviceID, dev);
 					}
+				}
+
+				// A device that is back with its full data is no longer listed as unavailable.
+				foreach (device devLL in newLiveList.DeviceList)
+				{
+					if (!devLL.UnComplete)
+						_htDeviceDeadList.Remove(devLL.DeviceID);
 				}
 
 				_htDeviceLiveList.Clear();
@@ -755,7 +769,9 @@ namespace ZenbeFen.SDKLiveListModule
 					}
 				}
 			}
-			DeviceListSelect(iFocus);	
+			// While the rows are rebuilt the stored row may no longer exist.
+			if (iFocus != -1 && iFocus < DeviceList.Items.Count)
+				DeviceListSelect(iFocus);	
 		}
 
 		private void UpdateDeviceListCtrlMarks(int iFocus)
@@ -799,6 +815,8 @@ namespace ZenbeFen.SDKLiveListModule
 			// DeviceInformationReset clears the panel.
 			if(!this._bSelectedDevice)
 			{
+				for (int i = DeviceInformationDisplay.Controls.Count - 1; i >= 0; i--)
+					DeviceInformationDisplay.Controls[i].Dispose();
 				DeviceInformationDisplay.Controls.Clear();
 				deviceInfo											= new LLCDeviceInfoDislpay();
 				deviceInfo.SuspendLayout();
