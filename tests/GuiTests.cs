@@ -220,12 +220,20 @@ public class GuiTests
 	[Fact]
 	public void SetAddressListsTheChildDtmAndWritesTheEditedTagToIt()
 	{
-		ChildDtm child = new ChildDtm();
-		_Container.AddChild("CHILD_1", child);
-		// The channel's child table entry, given by the test (a child's licence is refused here).
+		// The channel's child table entries, given by the test (a child's licence is refused here).
 		object channel = ((IDtmChannel)_Dtm).GetChannels().Item("FFH1");
 		Type childData = typeof(CFFDriverChannel).GetNestedType("ChildData", BindingFlags.NonPublic);
-		Field<Hashtable>(channel, "_htChildData").Add("CHILD_1", Activator.CreateInstance(childData, "CHILD_1"));
+		foreach (string strSystemTag in new[] { "CHILD_1", "CHILD_2" })
+		{
+			Field<Hashtable>(channel, "_htChildData").Add(strSystemTag, Activator.CreateInstance(childData, strSystemTag));
+		}
+		// The child first in the channel's list has no address, so the list leaves it out.
+		ArrayList systemTags = ((CFFDriverChannel)channel).DTMSystemTags;
+		ChildDtm unlisted = new ChildDtm();
+		unlisted.Parameters = unlisted.Parameters.Replace("<ffmanage:ThisNode thisNode=\"17\"/>", "").Replace("PT-101", "XX-1");
+		_Container.AddChild((string)systemTags[0], unlisted);
+		ChildDtm child = new ChildDtm();
+		_Container.AddChild((string)systemTags[1], child);
 
 		Form form = Program.Open(_Dtm, "32");
 		System.Windows.Forms.ComboBox combo = Field<System.Windows.Forms.ComboBox>(Find<PrisaLio.ComboBox>(form, box => true), "Combo");
@@ -240,6 +248,7 @@ public class GuiTests
 		XmlDocument parameters = new XmlDocument();
 		parameters.LoadXml(child.Parameters);
 		Assert.Equal("PT-200", parameters.DocumentElement["DtmDevice"].GetAttribute("tag", "x-schema:FDTDataTypesSchema.xml"));
+		Assert.Contains("fdt:tag=\"XX-1\"", unlisted.Parameters);
 		form.Close();
 	}
 
