@@ -8,6 +8,8 @@ using Xunit;
 
 internal class ExampleGatewayComm : CWBaseGatewayComm
 {
+	internal TransactionQueue Transactions = new TransactionQueue();
+
 	public ExampleGatewayComm() : base(true)
 	{
 		Configuration.DirectConnect = false;
@@ -15,8 +17,8 @@ internal class ExampleGatewayComm : CWBaseGatewayComm
 	}
 
 	protected override bool GetValidationTransactions(ref TransactionQueue TValidation, ref ITransactionCallback TCallback) { return true; }
-	protected override void GetUploadTransactions(ref TransactionQueue TUpload, ref ITransactionCallback TCallback) { }
-	protected override void GetDownloadTransactions(ref TransactionQueue TDownload, ref ITransactionCallback TCallback) { }
+	protected override void GetUploadTransactions(ref TransactionQueue TUpload, ref ITransactionCallback TCallback) { TUpload = Transactions; }
+	protected override void GetDownloadTransactions(ref TransactionQueue TDownload, ref ITransactionCallback TCallback) { TDownload = Transactions; }
 }
 
 /// <summary>The Modbus channel of a gateway: a child's request goes on through the gateway's comm module.</summary>
@@ -44,7 +46,7 @@ internal class ExampleGateway : CWGatewayDTM
 {
 	public ExampleGateway(CWBaseComm comm)
 	{
-		InitializeComponents(comm, null);
+		InitializeComponents(comm, new ExampleBusinessObject());
 		AddChannel(new ExampleGatewayChannel(this, comm));
 	}
 
@@ -84,6 +86,15 @@ internal class ChildEvents : IFdtCommunicationEvents
 
 public class GatewayDtmTests
 {
+	static ParentCommunication Parent()
+	{
+		ParentCommunication parent = new ParentCommunication();
+		parent.ConnectResponse = ConverterTests.Modbus + "<ConnectResponse communicationReference=\"G1\"/></FDT>";
+		parent.Answer = frame => new CWMODBUSXMLConverter().BuildModBusTransactionFrame(MODBUS_COMMAND.READ_HOLDING_REGISTER,
+			false, 5, 100, 2, new byte[] { 0, 1, 0, 2 }, 0, 0, "G1");
+		return parent;
+	}
+
 	[Theory]
 	[InlineData(true)]
 	[InlineData(false)]
@@ -91,10 +102,7 @@ public class GatewayDtmTests
 	{
 		ExampleGatewayComm comm = new ExampleGatewayComm();
 		CWBaseDTM gateway = bOnlineData ? (CWBaseDTM)new ExampleGateway(comm) : new ExampleGatewayWithoutOnlineData(comm);
-		ParentCommunication parent = new ParentCommunication();
-		parent.ConnectResponse = ConverterTests.Modbus + "<ConnectResponse communicationReference=\"G1\"/></FDT>";
-		parent.Answer = frame => new CWMODBUSXMLConverter().BuildModBusTransactionFrame(MODBUS_COMMAND.READ_HOLDING_REGISTER,
-			false, 5, 100, 2, new byte[] { 0, 1, 0, 2 }, 0, 0, "G1");
+		ParentCommunication parent = Parent();
 		LibraryDtmTests.Started(gateway, new FrameContainer(new StringWriter(), ""));
 		Assert.True(gateway.SetCommunication(parent));
 
@@ -113,5 +121,22 @@ public class GatewayDtmTests
 		// The request went on to the parent under the gateway's own connection.
 		Assert.True(parent.Sent("<ReadHoldingRegisterRequest communicationReference=\"G1\" modbusAddress=\"5\" "
 			+ "modbusRegisterStart=\"100\" modbusRegisterQuantity=\"2\">"));
+	}
+
+	[Fact]
+	public void AnUploadOrDownloadWhoseCommModuleThrowsGivesTheDatasetBack()
+	{
+		ExampleGatewayComm comm = new ExampleGatewayComm();
+		ExampleGateway gateway = LibraryDtmTests.Started(new ExampleGateway(comm), new FrameContainer(new StringWriter(), ""));
+		Assert.True(gateway.SetCommunication(Parent()));
+		Assert.True(gateway.UploadRequest("up", ""));
+		LibraryDtmTests.WaitFor(() => !gateway.HasDatasetLock);
+		Assert.Equal(FDT_STATE.ONLINE, gateway.CurrentState);
+
+		// A comm module without a transaction queue throws while it builds the block.
+		comm.Transactions = null;
+		Assert.False(gateway.UploadRequest("up2", ""));
+		Assert.False(gateway.DownloadRequest("down", ""));
+		Assert.False(gateway.HasDatasetLock);
 	}
 }

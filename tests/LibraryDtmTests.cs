@@ -32,11 +32,14 @@ internal class ExampleDeviceComm : CWBaseDeviceComm
 	}
 }
 
+/// <summary>The business object of a library DTM that keeps no variables of its own.</summary>
+internal class ExampleBusinessObject : CWCustomBusinessObject { }
+
 internal class ExampleDeviceDtm : CWDeviceDTM
 {
 	public ExampleDeviceDtm(CWBaseComm comm)
 	{
-		InitializeComponents(comm, null);
+		InitializeComponents(comm, new ExampleBusinessObject());
 	}
 
 	protected override void HandleIDtmInformation_GetInformation(ref InformationInfo DtmInfo) { }
@@ -125,6 +128,8 @@ public class LibraryDtmTests
 	{
 		((UCOMIPersistStreamInit)dtm).InitNew();
 		Assert.True(dtm.Environment("DEV_1", container));
+		Assert.True(dtm.InitNew("<FDT xmlns=\"x-schema:DTMInitSchema.xml\" xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\">"
+			+ "<fdt:DtmDeviceType><fdt:VersionInformation name=\"Example\"/></fdt:DtmDeviceType></FDT>"));
 		Assert.True(dtm.SetState(FDT_STATE.CONFIGURED));
 		return dtm;
 	}

@@ -85,6 +85,7 @@ namespace CyleNor
 			Tracer.TraceIn();
 			
 			bool bRes = false ;
+			bool bLocked = false ;
 
 			try
 			{
@@ -100,6 +101,7 @@ namespace CyleNor
 					// returns.
 					if(LockDataset())
 					{
+						bLocked = true;
                         // Upload-started is raised before the request is sent, so a refused
                         // request is always followed by upload-cancelled on the same invokeId.
                         Events.OnUploadStarted(invokeId);
@@ -125,9 +127,14 @@ namespace CyleNor
 			}
 			catch(Exception e)
 			{
-				// Exceptions are traced and swallowed, so the caller sees false; a lock taken
-				// before the throw is not released here.
+				// Exceptions are traced and swallowed, so the caller sees false; a request that
+				// throws after the lock is finished like a refused one.
 				Tracer.Exception(TRACE_MODULE.FDT, e);
+				if(bLocked)
+				{
+					Events.OnUploadCancelled(invokeId);
+					UnlockDataset();
+				}
 			}
 
 			Tracer.TraceOut();
@@ -145,6 +152,7 @@ namespace CyleNor
 			Tracer.TraceIn();
 			
 			bool bRes = false ;
+			bool bLocked = false ;
 
 			try
 			{
@@ -154,9 +162,10 @@ namespace CyleNor
 					|| CurrentState == CWBaseDefinitions.FDT_STATE.COMMUNICATIONSET)
 				{
 					// As with upload, a successful request keeps the dataset locked after this
-					// method returns; only a refused request unlocks it.
+					// method returns; only a refused or throwing request unlocks it.
 					if(LockDataset())
 					{
+						bLocked = true;
                         Events.OnDownloadStarted(invokeId);
 						bRes = CommModule.DownloadRequest( invokeId, parameterPath ) ;
 						if(bRes == false)
@@ -179,6 +188,12 @@ namespace CyleNor
 			catch(Exception e)
 			{
 				Tracer.Exception(TRACE_MODULE.FDT, e);
+				// A request that throws after the lock is finished like a refused one.
+				if(bLocked)
+				{
+					Events.OnDownloadCancelled(invokeId);
+					UnlockDataset();
+				}
 			}
 
 			Tracer.TraceOut();

@@ -85,6 +85,7 @@ namespace CyleNor
 			Tracer.TraceIn();
 			
 			bool bRes = false ;
+			bool bLocked = false ;
 
 			try
 			{
@@ -99,6 +100,7 @@ namespace CyleNor
 					// refused one raises upload-cancelled and unlocks at once.
 					if(LockDataset())
 					{
+						bLocked = true;
                         Events.OnUploadStarted(invokeId);
 						bRes = CommModule.UploadRequest( invokeId, parameterPath ) ;
 						if(bRes == false)
@@ -121,6 +123,12 @@ namespace CyleNor
 			catch(Exception e)
 			{
 				Tracer.Exception(TRACE_MODULE.FDT, e);
+				// A request that throws after the lock is finished like a refused one.
+				if(bLocked)
+				{
+					Events.OnUploadCancelled(invokeId);
+					UnlockDataset();
+				}
 			}
 
 			Tracer.TraceOut();
@@ -138,6 +146,7 @@ namespace CyleNor
 			Tracer.TraceIn();
 			
 			bool bRes = false ;
+			bool bLocked = false ;
 
 			try
 			{
@@ -147,9 +156,10 @@ namespace CyleNor
 					|| CurrentState == CWBaseDefinitions.FDT_STATE.COMMUNICATIONSET)
 				{
 					// The lock is kept after a successful download request and dropped, with
-					// download-cancelled, only when the request is refused.
+					// download-cancelled, only when the request is refused or throws.
 					if(LockDataset())
 					{
+						bLocked = true;
                         Events.OnDownloadStarted(invokeId);
 						bRes = CommModule.DownloadRequest( invokeId, parameterPath ) ;
 						if(bRes == false)
@@ -172,6 +182,12 @@ namespace CyleNor
 			catch(Exception e)
 			{
 				Tracer.Exception(TRACE_MODULE.FDT, e);
+				// A request that throws after the lock is finished like a refused one.
+				if(bLocked)
+				{
+					Events.OnDownloadCancelled(invokeId);
+					UnlockDataset();
+				}
 			}
 
 			Tracer.TraceOut();
