@@ -108,6 +108,15 @@ internal class ParentCommunication : IFdtCommunication
 	public bool SequenceEnd(string fieldbusFrame) { return true; }
 }
 
+/// <summary>A frame whose calls for the finished notices throw, as a failed COM call does.</summary>
+internal class ThrowingFrame : FrameContainer, IDtmEvents
+{
+	public ThrowingFrame(TextWriter Out) : base(Out, "") { }
+
+	void IDtmEvents.OnUploadFinished(string invokeId, bool success) { throw new InvalidOperationException(); }
+	void IDtmEvents.OnDownloadFinished(string invokeId, bool success) { throw new InvalidOperationException(); }
+}
+
 /// <summary>A HART device DTM on the library's device base, its uploads and downloads answering the frame.</summary>
 public class LibraryDtmTests
 {
@@ -211,4 +220,16 @@ public class LibraryDtmTests
 			Assert.Contains(ConverterTests.Hart + "<fdt:CommunicationError communicationError=\"abort\"", failed.FieldbusFrameResponse);
 		}
 	}
+
+	[Fact]
+	public void AFrameThatThrowsOnTheFinishedNoticeStillGetsTheDatasetBack()
+	{
+		ExampleDeviceDtm dtm = Started(new ExampleDeviceDtm(new ExampleDeviceComm(true, new CWHARTXMLConverter())), new ThrowingFrame(_Output));
+		Assert.True(dtm.SetCommunication(_Parent));
+		Assert.True(dtm.UploadRequest("up", ""));
+		WaitFor(() => !dtm.HasDatasetLock);
+		Assert.True(dtm.DownloadRequest("down", ""));
+		WaitFor(() => !dtm.HasDatasetLock);
+	}
+
 }

@@ -606,12 +606,22 @@ namespace CyleNor
 		private void SendUploadFinished(string strInvokeId, bool bSuccess)
 		{
 			// This runs on the worker thread; the lock makes sending, removing the id and
-			// unlocking the dataset one step against the other handlers. Exceptions from the host
-			// are not caught here.
+			// unlocking the dataset one step against the other handlers. A host that throws is
+			// traced, and the id is still removed and the dataset still unlocked.
 			lock(this)
 			{
-				// send event
-				_DtmEvents.OnUploadFinished(strInvokeId, bSuccess);
+				// Release may have cleared the references before this thread ran; then there is
+				// nothing left to send or unlock.
+				if(_DTMModule == null)
+				{
+					return;
+				}
+				try
+				{
+					// send event
+					_DtmEvents.OnUploadFinished(strInvokeId, bSuccess);
+				}
+				catch (Exception e){_DTMModule.Tracer.Exception(TRACE_MODULE.FDT, e);}
 			
 				// remove download id from supported downloads
 				_UpDownloads.Remove(strInvokeId);
@@ -632,8 +642,18 @@ namespace CyleNor
 			// the dataset.
 			lock(this)
 			{
-				// send event
-				_DtmEvents.OnDownloadFinished(strInvokeId, bSuccess);
+				// Release may have cleared the references before this thread ran; then there is
+				// nothing left to send or unlock.
+				if(_DTMModule == null)
+				{
+					return;
+				}
+				try
+				{
+					// send event
+					_DtmEvents.OnDownloadFinished(strInvokeId, bSuccess);
+				}
+				catch (Exception e){_DTMModule.Tracer.Exception(TRACE_MODULE.FDT, e);}
 				// remove download id from supported downloads
 				_UpDownloads.Remove(strInvokeId);
 
@@ -654,9 +674,10 @@ namespace CyleNor
 			// Only the two job types this class queues are handled; any other job returns false.
 			if(Job is clsFDTJobOnPreparedToReleaseCommunication)
 			{
-				// The state is checked again because it may have left COMMUNICATIONSET while the
-				// job was queued; in that case nothing is sent and false is returned.
-				if(_DTMModule.CurrentState == CWBaseDefinitions.FDT_STATE.COMMUNICATIONSET)
+				// The state is checked again because it may have left COMMUNICATIONSET, or Release
+				// may have run, while the job was queued; in that case nothing is sent and false is
+				// returned.
+				if(null != _DtmEvents && _DTMModule != null && _DTMModule.CurrentState == CWBaseDefinitions.FDT_STATE.COMMUNICATIONSET)
 				{
 					try
 					{
