@@ -108,13 +108,21 @@ internal class ParentCommunication : IFdtCommunication
 	public bool SequenceEnd(string fieldbusFrame) { return true; }
 }
 
-/// <summary>A frame whose calls for the finished notices throw, as a failed COM call does.</summary>
-internal class ThrowingFrame : FrameContainer, IDtmEvents
+/// <summary>A frame whose calls for the finished notices and for closing a window throw, as a failed COM call does.</summary>
+internal class ThrowingFrame : FrameContainer, IDtmEvents, IFdtActiveX
 {
+	internal int Closes;
+
 	public ThrowingFrame(TextWriter Out) : base(Out, "") { }
 
 	void IDtmEvents.OnUploadFinished(string invokeId, bool success) { throw new InvalidOperationException(); }
 	void IDtmEvents.OnDownloadFinished(string invokeId, bool success) { throw new InvalidOperationException(); }
+
+	bool IFdtActiveX.CloseActiveXControlRequest(string invokeId)
+	{
+		Interlocked.Increment(ref Closes);
+		throw new InvalidOperationException();
+	}
 }
 
 /// <summary>A HART device DTM on the library's device base, its uploads and downloads answering the frame.</summary>
@@ -232,4 +240,13 @@ public class LibraryDtmTests
 		WaitFor(() => !dtm.HasDatasetLock);
 	}
 
+	[Fact]
+	public void AFrameThatThrowsOnACloseRequestStillGetsTheNextOne()
+	{
+		ThrowingFrame frame = new ThrowingFrame(_Output);
+		ExampleDeviceDtm dtm = Started(new ExampleDeviceDtm(new ExampleDeviceComm(true, new CWHARTXMLConverter())), frame);
+		Assert.True(dtm.ActiveX.CloseActiveXRequest("w1"));
+		Assert.True(dtm.ActiveX.CloseActiveXRequest("w2"));
+		WaitFor(() => frame.Closes == 2);
+	}
 }

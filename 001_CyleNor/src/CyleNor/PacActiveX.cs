@@ -92,8 +92,7 @@ namespace CyleNor
 		/// </summary>
 		private Hashtable							_WaitingRequests;
         /// <summary>
-        /// Keyed by the container's invokeId; guarded by lock(this) in most places, but
-        /// TriggerCommunicationIcon locks SyncRoot instead.
+        /// Keyed by the container's invokeId; guarded by lock(this).
         /// </summary>
         private Hashtable m_OpenActiveXControls;
 		/// <summary>
@@ -310,7 +309,18 @@ namespace CyleNor
 
 		private void ThreadCloseActiveXControl()
 		{
-			_FdtActiveX.CloseActiveXControlRequest(_strId);
+			try
+			{
+				_FdtActiveX.CloseActiveXControlRequest(_strId);
+			}
+			catch(Exception e)
+			{
+				// Release may have cleared the references before this thread ran.
+				if(_DTMModule != null)
+				{
+					_DTMModule.Tracer.Exception(TRACE_MODULE.GENERICBASE, e);
+				}
+			}
 			// Clearing the id releases the single close slot for the next queued request.
 			_strId = string.Empty;
 		}
@@ -528,8 +538,10 @@ namespace CyleNor
 
 					pGUIContainer.SetStatusPart(5, 1008, "|Direct mode");
 
-					// An online-only function opened while not online starts out locked.
-					if(this._DTMModule.CurrentState != CWBaseDefinitions.FDT_STATE.ONLINE && axData.OnlineStatus == CWBaseDefinitions.STATUS.ENABLED_ONLINE)
+					// An online-only function opened while not online, or an offline-only one opened
+					// while online, starts out locked.
+					if((this._DTMModule.CurrentState != CWBaseDefinitions.FDT_STATE.ONLINE && axData.OnlineStatus == CWBaseDefinitions.STATUS.ENABLED_ONLINE)
+						|| (this._DTMModule.CurrentState == CWBaseDefinitions.FDT_STATE.ONLINE && axData.OnlineStatus == CWBaseDefinitions.STATUS.ENABLED_OFFLINE))
 					{
 						axData.GUIContainer.SetLock(true);
 					}
@@ -577,7 +589,7 @@ namespace CyleNor
 				default: iGUIContianerResId = 1011; _iCommunicationTurn = 0; break;
 			}
 
-			lock(m_OpenActiveXControls.SyncRoot)
+			lock(this)
 			{
 				foreach(DictionaryEntry de in m_OpenActiveXControls)
 				{
