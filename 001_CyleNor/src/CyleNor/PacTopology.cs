@@ -288,9 +288,9 @@ namespace CyleNor
 								// -> apply to refcount of already existing instance
 								LinkedDTM CurLinkedDTM = (LinkedDTM)_LinkedDTMs[systemTag];
 								// Another thread linked this tag during the fetch, so the instance
-								// that thread stored is shared, but newDTM, the instance just
-								// released, is still what gets returned.
+								// that thread stored is shared and returned.
 								CurLinkedDTM.ReferenceCount++;
+								newDTM = CurLinkedDTM.DTM;
 							}
 							else
 							{
