@@ -32,11 +32,14 @@ internal class ExampleDeviceComm : CWBaseDeviceComm
 	}
 }
 
+/// <summary>The business object of a library DTM that keeps no variables of its own.</summary>
+internal class ExampleBusinessObject : CWCustomBusinessObject { }
+
 internal class ExampleDeviceDtm : CWDeviceDTM
 {
 	public ExampleDeviceDtm(CWBaseComm comm)
 	{
-		InitializeComponents(comm, null);
+		InitializeComponents(comm, new ExampleBusinessObject());
 	}
 
 	protected override void HandleIDtmInformation_GetInformation(ref InformationInfo DtmInfo) { }
@@ -105,6 +108,23 @@ internal class ParentCommunication : IFdtCommunication
 	public bool SequenceEnd(string fieldbusFrame) { return true; }
 }
 
+/// <summary>A frame whose calls for the finished notices and for closing a window throw, as a failed COM call does.</summary>
+internal class ThrowingFrame : FrameContainer, IDtmEvents, IFdtActiveX
+{
+	internal int Closes;
+
+	public ThrowingFrame(TextWriter Out) : base(Out, "") { }
+
+	void IDtmEvents.OnUploadFinished(string invokeId, bool success) { throw new InvalidOperationException(); }
+	void IDtmEvents.OnDownloadFinished(string invokeId, bool success) { throw new InvalidOperationException(); }
+
+	bool IFdtActiveX.CloseActiveXControlRequest(string invokeId)
+	{
+		Interlocked.Increment(ref Closes);
+		throw new InvalidOperationException();
+	}
+}
+
 /// <summary>A HART device DTM on the library's device base, its uploads and downloads answering the frame.</summary>
 public class LibraryDtmTests
 {
@@ -125,6 +145,8 @@ public class LibraryDtmTests
 	{
 		((UCOMIPersistStreamInit)dtm).InitNew();
 		Assert.True(dtm.Environment("DEV_1", container));
+		Assert.True(dtm.InitNew("<FDT xmlns=\"x-schema:DTMInitSchema.xml\" xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\">"
+			+ "<fdt:DtmDeviceType><fdt:VersionInformation name=\"Example\"/></fdt:DtmDeviceType></FDT>"));
 		Assert.True(dtm.SetState(FDT_STATE.CONFIGURED));
 		return dtm;
 	}
@@ -205,5 +227,26 @@ public class LibraryDtmTests
 			Assert.Equal(COMMUNICATION_ERROR.ABORT, failed.CommError);
 			Assert.Contains(ConverterTests.Hart + "<fdt:CommunicationError communicationError=\"abort\"", failed.FieldbusFrameResponse);
 		}
+	}
+
+	[Fact]
+	public void AFrameThatThrowsOnTheFinishedNoticeStillGetsTheDatasetBack()
+	{
+		ExampleDeviceDtm dtm = Started(new ExampleDeviceDtm(new ExampleDeviceComm(true, new CWHARTXMLConverter())), new ThrowingFrame(_Output));
+		Assert.True(dtm.SetCommunication(_Parent));
+		Assert.True(dtm.UploadRequest("up", ""));
+		WaitFor(() => !dtm.HasDatasetLock);
+		Assert.True(dtm.DownloadRequest("down", ""));
+		WaitFor(() => !dtm.HasDatasetLock);
+	}
+
+	[Fact]
+	public void AFrameThatThrowsOnACloseRequestStillGetsTheNextOne()
+	{
+		ThrowingFrame frame = new ThrowingFrame(_Output);
+		ExampleDeviceDtm dtm = Started(new ExampleDeviceDtm(new ExampleDeviceComm(true, new CWHARTXMLConverter())), frame);
+		Assert.True(dtm.ActiveX.CloseActiveXRequest("w1"));
+		Assert.True(dtm.ActiveX.CloseActiveXRequest("w2"));
+		WaitFor(() => frame.Closes == 2);
 	}
 }
